@@ -1,0 +1,10 @@
+namespace ResourceManagement.Models
+{
+    /// <summary>
+    /// Holds no members; kept only as a named type.
+    /// </summary>
+    public class GetViewDetailsModel
+    {
+
+    }
+}

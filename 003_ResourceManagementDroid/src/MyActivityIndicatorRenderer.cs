@@ -1,0 +1,24 @@
+using Android.Graphics;
+using Android.OS;
+using ResourceManagement.Droid;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+[assembly: ExportRenderer(typeof(ActivityIndicator), typeof(MyActivityIndicatorRenderer))]
+namespace ResourceManagement.Droid
+{
+    public class MyActivityIndicatorRenderer : ActivityIndicatorRenderer
+    {
+        private void UpdateColor()
+        {
+            // The tint is only applied on API 21 and below. Nothing shown here calls this method.
+            if ((int)Build.VERSION.SdkInt > 21)
+                return;
+            var color = default(Xamarin.Forms.Color);
+            color = Element.Color;
+
+            // SrcIn keeps the spinner's shape and replaces its pixels with the element colour.
+            Control.IndeterminateDrawable.SetColorFilter(color.ToAndroid(), PorterDuff.Mode.SrcIn);
+        }
+    }
+}
