@@ -2,7 +2,6 @@ using System;
 
 using Xamarin.Forms;
 
-using EventObserver;
 using WelbeZa.Mobile.Infrastructure.SecurityAdal;
 using System.Threading.Tasks;
 using Acr.UserDialogs;

@@ -7,10 +7,10 @@ using Android.OS;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using ResourceManagement;
 using ResourceManagement.Views;
 using Xamarin.Forms.Platform.Android;
 using Acr.UserDialogs;
-using ResourceManagement.Helpers;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 
 [assembly: ExportRenderer(typeof(LoginPage), typeof(ResourceManagement.Droid.LoginPageRenderer))]

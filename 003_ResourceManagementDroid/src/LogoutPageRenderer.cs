@@ -7,10 +7,10 @@ using Android.OS;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using ResourceManagement;
 using ResourceManagement.Views;
 using Xamarin.Forms.Platform.Android;
 using Acr.UserDialogs;
-using ResourceManagement.Helpers;
 using Android.Webkit;
 
 [assembly: ExportRenderer(typeof(LogoutPage), typeof(ResourceManagement.Droid.LogoutPageRenderer))]

@@ -10,7 +10,6 @@ using System.Net.Http.Headers;
 using ResourceManagement.Views;
 using Xamarin.Forms.Platform.Android;
 using Acr.UserDialogs;
-using ResourceManagement.Helpers;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 
 [assembly: ExportRenderer(typeof(NewLoginPage), typeof(ResourceManagement.Droid.NewLoginPageRenderer))]

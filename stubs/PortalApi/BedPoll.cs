@@ -33,7 +33,7 @@ public sealed partial class PortalServer
         if (Str(c.D, "FacilityTypeId") != HospitalType)
             return Fail(c, "The census dashboard lists hospitals only");
         var resourceType = Str(c.D, "ResourceTypeId");
-        if (!string.IsNullOrEmpty(resourceType) && Find("SubForms", "ResourceTypeId", resourceType) == null)
+        if (!string.IsNullOrEmpty(resourceType) && Find("SubForms", "SubFormId", resourceType) == null)
             return Fail(c, $"Resource type {resourceType} was not found");
 
         var list = new JArray();

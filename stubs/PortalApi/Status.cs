@@ -27,7 +27,7 @@ public sealed partial class PortalServer
     }
 
     JObject SubForms(Call c) =>
-        Ok(c, new JArray(List("SubForms").Select(s => Pick(s, "SubFormId", "SubFormName", "ResourceTypeId"))));
+        Ok(c, new JArray(List("SubForms").Select(s => Pick(s, "SubFormId", "SubFormName"))));
 
     JObject Views(Call c)
     {

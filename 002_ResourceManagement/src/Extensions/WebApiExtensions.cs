@@ -9,7 +9,7 @@ namespace ResourceManagement.Extensions
 	{
 		// The client can send a request through HttpClient and if successful deserializes the
 		// JSON in the response into an object
-		public static Task<TResponse> PostAsync<TRequest, TResponse>(TRequest request, string apiMethod)
+		public static Task<TResponse> PostAsync<TRequest, TResponse>(this TRequest request, string apiMethod)
 			where TRequest : new()
 			where TResponse : new()
 		{

@@ -4,7 +4,6 @@ using ResourceManagement.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 
 namespace ResourceManagement.MessagingViews

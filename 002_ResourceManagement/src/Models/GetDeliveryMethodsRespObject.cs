@@ -17,3 +17,13 @@ namespace ResourceManagement.Models
         public int TotalRecords { get; set; }
     }
 }
+
+namespace ResourceManagement.Models
+{
+    /// <summary>
+    /// One delivery method row, in the shape of a notification's delivery methods.
+    /// </summary>
+    public class GetDeliveryMethodsRespObjectData : NotificationDeliveryMethod
+    {
+    }
+}

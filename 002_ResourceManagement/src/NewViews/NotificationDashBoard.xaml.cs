@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using ResourceManagement.Constants;
 using ResourceManagement.Extensions;
 using ResourceManagement.Model;
 using ResourceManagement.Models;

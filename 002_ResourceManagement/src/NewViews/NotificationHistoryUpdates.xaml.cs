@@ -1,4 +1,3 @@
-using ResourceManagement.Constants;
 using ResourceManagement.Models;
 using ResourceManagement.ViewModels;
 using Xamarin.Forms;

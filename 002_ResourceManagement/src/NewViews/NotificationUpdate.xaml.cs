@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using ResourceManagement.Constants;
 using ResourceManagement.Model;
 using ResourceManagement.Models;
 using ResourceManagement.ViewModels;

@@ -1,13 +1,11 @@
 using System;
 using Xamarin.Forms;
 using ResourceManagement.Models;
-using ResourceManagement.Services;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using WelbeZa.Mobile.Infrastructure.SecurityAdal;
 using System.Net.Http;
 using Newtonsoft.Json;
 using ResourceManagement.Extensions;
-using ResourceManagement.Controls;
 using System.Net.Http.Headers;
 using Acr.UserDialogs;
 

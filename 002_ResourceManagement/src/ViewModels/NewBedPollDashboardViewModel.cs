@@ -11,7 +11,6 @@ using Acr.UserDialogs;
 using Newtonsoft.Json;
 using ResourceManagement.Extensions;
 using ResourceManagement.Models;
-using ResourceManagement.Notifications;
 using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Forms;
 

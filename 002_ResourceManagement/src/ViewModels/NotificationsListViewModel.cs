@@ -11,6 +11,9 @@ using System.Windows.Input;
 using ResourceManagement.Extensions;
 using ResourceManagement.Model;
 using ResourceManagement.Models;
+using RequestObject = ResourceManagement.Model.RequestObject;
+using ResponseObject = ResourceManagement.Model.ResponseObject;
+using Data = ResourceManagement.Model.Data;
 
 using Acr.UserDialogs;
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using ResourceManagement.Models;
-using ResourceManagement.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -27,7 +27,7 @@ namespace ResourceManagement.Views
 
         public void OnBedPollIconTapped(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new NewBedPollDashBoardPage
+            Navigation.PushAsync(new BedPollCensusDashBoardPage
             {
                 Title = "BedPoll Census"
             });

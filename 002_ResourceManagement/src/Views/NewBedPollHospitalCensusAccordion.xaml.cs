@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using static ResourceManagement.Constants;
 using ResourceManagement.Models;
-using WelbeZa.Mobile.Infrastructure.Model;
 using System.Security.Cryptography.X509Certificates;
 using ResourceManagement.Behaviors;
 using ResourceManagement.Renderers;
@@ -18,7 +17,6 @@ using Xamarin.Forms.Internals;
 using System.Net.Http.Headers;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using ResourceManagement.CustomControls.AccordianPage;
 
 namespace ResourceManagement.Views
 {
@@ -99,13 +97,13 @@ namespace ResourceManagement.Views
         /// Null until data is loaded, so the parameterless constructor hands ItemsSource a null
         /// value.
         /// </summary>
-        public TrulyObservableCollection<BedPollAccordionDataSource> StateBedTypeData;
+        public TrulyObservableCollection<AccordionDataSource> StateBedTypeData;
         public int Availabedssum;
 
-        private List<CensusData1> _censusdatalist = new List<CensusData1>();
+        private List<CensusData> _censusdatalist = new List<CensusData>();
         public CensusData Selectedentry;
 
-        public BedPollAccordionDataSource SelectedAccordionItem { get; set; }
+        public AccordionDataSource SelectedAccordionItem { get; set; }
 
         public Label AvailableBedsDisplay;
 
@@ -254,15 +252,15 @@ namespace ResourceManagement.Views
         {
             IsBusy = true;
             ActivityDescription = "Loading...";
-            StateBedTypeData = new TrulyObservableCollection<BedPollAccordionDataSource>();
+            StateBedTypeData = new TrulyObservableCollection<AccordionDataSource>();
             foreach (var item in DashBoardSelecteditem.StateBedTypesAndAvailableBedSum)
             {
-                StateBedTypeData.Add(new BedPollAccordionDataSource
+                StateBedTypeData.Add(new AccordionDataSource
                 {
                     PrimaryText = item.StateBedTypeName,
                     IsSelected = false,
                     ImageVisible = false,
-                    ContentType = BedPollAccordionContentType.InputField,
+                    ContentType = AccordionContentType.InputField,
                     PrimaryTextColor = Color.Teal,
                     SecondaryAccordionTextColor = Color.FromHex(item.Color)
                 }
@@ -356,7 +354,7 @@ namespace ResourceManagement.Views
 
         public void ListViewAccordion_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var selectedItem = e.Item as BedPollAccordionDataSource;
+            var selectedItem = e.Item as AccordionDataSource;
             // Must be set before PopulateAccordoinContent runs, because that method finds the bed
             // type through SelectedAccordionItem rather than its argument.
             SelectedAccordionItem = selectedItem;
@@ -751,9 +749,9 @@ namespace ResourceManagement.Views
             }
         }
 
-        public void PopulateAccordoinContent(BedPollAccordionDataSource selectedItem)
+        public void PopulateAccordoinContent(AccordionDataSource selectedItem)
         {
-            if (selectedItem.ContentType == BedPollAccordionContentType.InputField)
+            if (selectedItem.ContentType == AccordionContentType.InputField)
             {
                 // Matched by display name, so with duplicate names the first bed type wins, here
                 // and in UpdateCensus2.
@@ -1217,25 +1215,25 @@ namespace ResourceManagement.Views
     int regionId, int facilityTypeId)
         {
 
-            List<BedPollAccordionDataSource> stateBedTypes = null;
+            List<AccordionDataSource> stateBedTypes = null;
 
             if (selectedItem != null
                 && selectedItem.StateBedTypesAndAvailableBedSum != null
                 && selectedItem.StateBedTypesAndAvailableBedSum.Any())
             {
 
-                stateBedTypes = new List<BedPollAccordionDataSource>();
+                stateBedTypes = new List<AccordionDataSource>();
 
                 // Headers appear in bed-type name order, not in the order the dashboard item holds
                 // them.
                 foreach (var item in selectedItem.StateBedTypesAndAvailableBedSum.OrderBy(t => t.StateBedTypeName))
                 {
-                    stateBedTypes.Add(new BedPollAccordionDataSource
+                    stateBedTypes.Add(new AccordionDataSource
                     {
                         PrimaryText = item.StateBedTypeName,
                         IsSelected = false,
                         ImageVisible = false,
-                        ContentType = BedPollAccordionContentType.InputField,
+                        ContentType = AccordionContentType.InputField,
                         PrimaryTextColor = Color.Teal,
                         SecondaryAccordionTextColor = Color.FromHex(item.Color)
                     }
@@ -1268,7 +1266,7 @@ namespace ResourceManagement.Views
             return errorMsg;
         }
 
-        private void NewPopulateCensusData(AccordionBedPollCensusDataSource selectedItem, List<BedPollAccordionDataSource> stateBedTypes, int regionId, int facilityTypeId) 
+        private void NewPopulateCensusData(AccordionBedPollCensusDataSource selectedItem, List<AccordionDataSource> stateBedTypes, int regionId, int facilityTypeId) 
         {
             DashBoardSelecteditem = selectedItem;
             RegionViewId = regionId;
@@ -1288,7 +1286,7 @@ namespace ResourceManagement.Views
 
             if (stateBedTypes != null && stateBedTypes.Any())
             {
-                StateBedTypeData = new TrulyObservableCollection<BedPollAccordionDataSource>(stateBedTypes);
+                StateBedTypeData = new TrulyObservableCollection<AccordionDataSource>(stateBedTypes);
                 ListViewAccordion.ItemsSource = StateBedTypeData;
             }
             else

@@ -1,4 +1,3 @@
-using ResourceManagement.Services.Event;
 using Xamarin.Forms;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using WelbeZa.Mobile.Infrastructure.SecurityAdal;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ResourceManagement.Models;
 using ResourceManagement.ViewModels;
-using Settings = ResourceManagement.Configuration;
-using Telerik.XamarinForms.DataControlsRenderer;
 using Xamarin.Forms;
 using ResourceManagement.Extensions;
 

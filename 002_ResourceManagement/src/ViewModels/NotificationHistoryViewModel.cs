@@ -1,0 +1,13 @@
+namespace ResourceManagement.ViewModels
+{
+	public class NotificationHistoryViewModel : BaseViewModel
+	{
+		public NotificationHistoryViewModel(string ntfnId)
+		{
+		}
+
+		public void SetInitLoad(string ntfnId)
+		{
+		}
+	}
+}
