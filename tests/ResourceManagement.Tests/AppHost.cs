@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -107,6 +108,28 @@ namespace ResourceManagement.Tests
 		}
 
 		public Task<T> WaitForPage<T>() where T : Page => WaitFor(() => Visible as T, typeof(T).Name);
+
+		/// <summary>The element and everything it shows: logical children, and the rows of its lists.</summary>
+		public static IEnumerable<Element> Descendants(Element root)
+		{
+			yield return root;
+			var children = root is ListView list ? ((ITemplatedItemsView<Cell>)list).TemplatedItems.Cast<Element>() : ((IElementController)root).LogicalChildren;
+			foreach (var child in children.ToList())
+				foreach (var element in Descendants(child))
+					yield return element;
+		}
+
+		public static T Find<T>(Element root, Func<T, bool> match = null) where T : Element =>
+			Descendants(root).OfType<T>().FirstOrDefault(e => match == null || match(e));
+
+		/// <summary>A person's tap on the view: its tap gestures fire.</summary>
+		public static void Tap(View view)
+		{
+			foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+				tap.SendTapped(view);
+		}
+
+		public static void Click(Button button) => button.SendClicked();
 
 		public async ValueTask DisposeAsync()
 		{
