@@ -8,7 +8,9 @@ namespace PortalApi;
 public sealed partial class PortalServer
 {
     // Ids the app gets are derived from the seed's: a status id is "<ServiceId>-<StatusId>" so that
-    // it belongs to one service only (the app matches edited tiles by status id alone).
+    // it belongs to one service only (the app matches edited tiles by status id alone). A service's
+    // ServiceStatusId names its current status record, "SS-<ServiceId>-<Version>": each save makes
+    // a new one, and a save sending an older one is refused, as the app sends no version.
 
     JObject UserIdentity(Call c)
     {
@@ -82,7 +84,7 @@ public sealed partial class PortalServer
                 ["ServiceId"] = serviceId, ["ServiceName"] = s["ServiceName"], ["ServiceSortOrder"] = i + 1,
                 ["IsMultiType"] = Bool(s, "IsMultiType"), ["HoldNumericOnly"] = Bool(s, "HoldNumericOnly"),
                 ["HasStatusesConfigured"] = statuses.Count > 0, ["ServiceStatusVersion"] = Int(s, "Version") ?? 0,
-                ["ViewServiceId"] = $"{viewId}-{serviceId}", ["ServiceStatusId"] = $"SS-{serviceId}",
+                ["ViewServiceId"] = $"{viewId}-{serviceId}", ["ServiceStatusId"] = ServiceStatusId(s),
                 ["ReasonId"] = Str(s, "ReasonId"), ["CurrentStatusValue"] = Str(s, "Value") ?? "",
                 ["CurrentServiceComment"] = Str(s, "Comment") ?? "", ["StatusColor"] = StatusColor(s),
                 ["VwDBViewServiceStatusLites"] = new JArray(statuses.Select(st =>
@@ -117,8 +119,8 @@ public sealed partial class PortalServer
 
     /// <summary>
     /// Checks every entry first and then stores them all, or none. The request carries no
-    /// ServiceStatusVersion, so there is nothing to compare: the last save wins and the stored
-    /// version is bumped.
+    /// ServiceStatusVersion, so an entry whose ServiceStatusId is not the service's current one
+    /// (someone saved the service since it was loaded) refuses the save; storing bumps the version.
     /// </summary>
     JObject UpdateServiceStatus(Call c)
     {
@@ -138,6 +140,8 @@ public sealed partial class PortalServer
             if (s == null)
                 return Fail(c, $"Service {serviceId} is not a service of {Str(f, "FacilityName")}", false);
             var name = Str(s, "ServiceName");
+            if (Str(e, "ServiceStatusId") != ServiceStatusId(s))
+                return Fail(c, $"{name} was changed by someone else since it was loaded; reload and try again", false);
             var comment = Str(e, "Comment") ?? "";
             if (Bool(s, "IsMultiType"))
             {
@@ -203,6 +207,8 @@ public sealed partial class PortalServer
     }
 
     static IEnumerable<JObject> Services(JObject facility) => Arr(facility["Services"]).OfType<JObject>();
+
+    static string ServiceStatusId(JObject service) => $"SS-{Str(service, "ServiceId")}-{Int(service, "Version") ?? 0}";
 
     static string? StatusId(JObject service, string? statusId) => statusId == null ? null : $"{Str(service, "ServiceId")}-{statusId}";
 
