@@ -17,16 +17,18 @@ namespace ResourceManagement.NewViews
 			_notificationCreateViewModel = new NotificationCreateViewModel();
 			this.BindingContext = _notificationCreateViewModel;			
 			_notificationCreateViewModel.SetInitLoad();
+			// The search pages send their selection while this page is still hidden under them,
+			// so these two handlers stay subscribed while the search pages are shown.
+			SubscribeToSearchMembers();
+			SubscribeToSearchGroups();
 		}
 
         /// <summary>
-        /// Each handler is removed in OnDisappearing, so subscribing here pairs with that removal
+        /// The save and open handlers are removed in OnDisappearing, so subscribing here pairs with that removal
         /// on every show.
         /// </summary>
         protected override void OnAppearing()
         {
-            SubscribeToSearchMembers();
-            SubscribeToSearchGroups();
             SubscribeToSave();
             SubscribeToSearchGroupsOpen();
             SubscribeToSearchMembersOpen();
@@ -34,13 +36,15 @@ namespace ResourceManagement.NewViews
         }
 
         /// <summary>
-        /// Subscriptions live only while the page is shown. OnAppearing runs again on each return,
-        /// so removing them here stops a handler from being added twice and running twice per
-        /// message.
+        /// The save and open subscriptions live only while the page is shown. OnAppearing runs
+        /// again on each return, so removing them here stops a handler from being added twice and
+        /// running twice per message.
         /// </summary>
         protected override void OnDisappearing()
         {
-            UnsubscribeFromMessages();            
+            UnSubscribeFromSave();
+            UnsubscribeFromSearchGroupsOpen();
+            UnsubscribeFromSearchMembersOpen();
             base.OnDisappearing();
         }
         

@@ -20,6 +20,7 @@ namespace ResourceManagement.NewViews
         {
             InitializeComponent();
             BindingContext = vm = new ViewNotificationViewModel(selectitem);
+            SubscribeToEvent();
             vm.SetInitLoadAsync(selectitem);
         }      
 

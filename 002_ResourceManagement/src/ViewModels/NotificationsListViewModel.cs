@@ -307,6 +307,7 @@ namespace ResourceManagement.ViewModels
                                     NotificationTitle = user.NotificationTitle,
                                     BroadcastStatusName = user.BroadcastStatusName,
                                     NotificationTypeName = user.NotificationTypeName,
+                                    NotificationCategoryName = user.NotificationCategoryName,
                                     Id = user.Id,
                                     UpdateImageSource = "upload_n_messa.png",
                                     DetailImageSource = "info_n_messa.png",
