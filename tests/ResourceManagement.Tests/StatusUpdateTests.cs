@@ -5,6 +5,7 @@ using ResourceManagement.CustomControls;
 using ResourceManagement.Views;
 using Telerik.XamarinForms.DataControls;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace ResourceManagement.Tests
@@ -55,7 +56,11 @@ namespace ResourceManagement.Tests
 				var reasons = AppHost.Find<Picker>(editor, p => p.IsVisible && p.ItemsSource != null);
 				Assert.Equal(new[] { "No beds available", "Internal disaster" }, reasons.ItemsSource.Cast<string>());
 				reasons.SelectedIndex = 1;
-				AppHost.Find<Editor>(editor).Text = "Power cut";
+				var comment = AppHost.Find<Editor>(editor);
+				comment.Text = "Power cut";
+				// The comment box is styled by MyEditorRenderer.
+				var box = ((EditorRenderer)Platform.GetRenderer(comment)).Control;
+				Assert.Equal($"{Droid.Resource.Drawable.entry}|20", $"{box.BackgroundResourceId}|{box.MaxLines}");
 			});
 			// A numeric service: its value entry.
 			await host.OnMain(() =>
