@@ -55,12 +55,9 @@ public sealed partial class PortalServer
                 }).ToList();
             if (census.Count > 0)
             {
-                list.Add(new JObject
-                {
-                    ["FacilityId"] = f["FacilityId"], ["FacilityName"] = f["FacilityName"], ["CanEdit"] = true,
-                    ["LastUpdatedOn"] = f["LastUpdatedOn"], ["RegionName"] = RegionName(f),
-                    ["BedPollFacilityCensus"] = new JArray(census),
-                });
+                var row = FacilityFields(f);
+                row["BedPollFacilityCensus"] = new JArray(census);
+                list.Add(row);
             }
         }
         return Ok(c, new JObject { ["BedPollFacilities"] = list });
@@ -73,7 +70,7 @@ public sealed partial class PortalServer
         return error != null ? Fail(c, error) : Ok(c, new JArray(facilities.Select(CensusFacility)));
     }
 
-    /// <summary>Hospital save: Data is a list of BedPollData, one per state bed type.</summary>
+    /// <summary>Hospital save: Data is a list of BedPollData, one per state bed type, each with the facility's metadata version.</summary>
     JObject SaveFacilityCensus(Call c)
     {
         if (c.D is not JArray items || items.Count == 0)
@@ -85,6 +82,9 @@ public sealed partial class PortalServer
             var f = Find("Facilities", "FacilityId", facilityId);
             if (f == null || Str(f, "FacilityTypeId") != HospitalType)
                 return Fail(c, $"Hospital {facilityId} was not found", false);
+            var facilityError = CheckFacility(f, item);
+            if (facilityError != null)
+                return Fail(c, facilityError, false);
             foreach (var sent in Arr(Get(item, "CensusData")))
             {
                 var error = FindRow(f, sent, out var row);
@@ -97,8 +97,8 @@ public sealed partial class PortalServer
             }
         }
         Apply(c, changes);
-        foreach (var item in items)
-            SetComment(Find("Facilities", "FacilityId", Str(item, "FacilityId"))!, Str(item, "FacilityComment"));
+        foreach (var item in items.GroupBy(i => Str(i, "FacilityId")).Select(g => g.First()))
+            SetFacility(Find("Facilities", "FacilityId", Str(item, "FacilityId"))!, item);
         return Ok(c, true, "Census data saved");
     }
 
@@ -110,11 +110,9 @@ public sealed partial class PortalServer
         var f = Find("Facilities", "FacilityId", facilityId);
         if (f == null || Str(f, "FacilityTypeId") == HospitalType)
             return Fail(c, $"Facility {facilityId} was not found among the non-hospital facilities", false);
-        if (Int(d, "FacilityMetadataVersion") != (Int(f, "FacilityMetadataVersion") ?? 0))
-            return Fail(c, $"Version conflict: the details of {Str(f, "FacilityName")} were changed by someone else", false);
-        int? staff = Int(d, "StaffCount"), host = Int(d, "WillingToHost");
-        if (staff is null or < 0 || host is null or < 0)
-            return Fail(c, "Staff count and willing to host must be whole numbers of 0 or more", false);
+        var facilityError = CheckFacility(f, d);
+        if (facilityError != null)
+            return Fail(c, facilityError, false);
         var changes = new List<(JObject Facility, JObject Row, JObject Values)>();
         foreach (var sent in Arr(Get(d, "CensusData")))
         {
@@ -130,12 +128,29 @@ public sealed partial class PortalServer
             }));
         }
         Apply(c, changes);
-        f["StaffCount"] = staff;
-        f["WillingToHost"] = host;
         f["LastUpdatedOn"] = Now();
-        Bump(f, "FacilityMetadataVersion");
-        SetComment(f, Str(d, "FacilityComment"));
+        SetFacility(f, d!);
         return Ok(c, true, "Census data saved");
+    }
+
+    /// <summary>Checks a sent BedPollData's metadata version and its staff count and willing to host.</summary>
+    static string? CheckFacility(JObject f, JToken? sent)
+    {
+        if (Int(sent, "FacilityMetadataVersion") != (Int(f, "FacilityMetadataVersion") ?? 0))
+            return $"Version conflict: the details of {Str(f, "FacilityName")} were changed by someone else";
+        int? staff = Int(sent, "StaffCount"), host = Int(sent, "WillingToHost");
+        return staff is null or < 0 || host is null or < 0
+            ? "Staff count and willing to host must be whole numbers of 0 or more"
+            : null;
+    }
+
+    /// <summary>Stores a checked BedPollData's staff count, willing to host and comment; the metadata gets a new version.</summary>
+    static void SetFacility(JObject f, JToken sent)
+    {
+        f["StaffCount"] = Int(sent, "StaffCount");
+        f["WillingToHost"] = Int(sent, "WillingToHost");
+        Bump(f, "FacilityMetadataVersion");
+        SetComment(f, Str(sent, "FacilityComment"));
     }
 
     string? CensusScope(JToken? d, out List<JObject> facilities)
@@ -167,7 +182,8 @@ public sealed partial class PortalServer
             .Select(g => (g.State!, g.Rows))
             .OrderBy(g => Int(g.Item1, "DisplayOrder")).ToList();
 
-    JObject CensusFacility(JObject f)
+    /// <summary>A facility's own fields and metadata, as both census reads send them.</summary>
+    JObject FacilityFields(JObject f)
     {
         var comment = Str(f, "FacilityComment") ?? "";
         return new JObject
@@ -182,19 +198,25 @@ public sealed partial class PortalServer
             ["FacilityCommentId"] = comment.Length > 0 ? $"fc-{Str(f, "FacilityId")}" : null,
             ["FacilityComment"] = comment,
             ["FacilityCommentVersion"] = Int(f, "FacilityCommentVersion") ?? 0,
-            ["StateBedTypeData"] = new JArray(CensusGroups(f).Select(g =>
-            {
-                int capacity = Sum(g.Rows, "Capacity"), inUse = Sum(g.Rows, "Census");
-                return new JObject
-                {
-                    ["StateBedTypeName"] = g.State["StateBedTypeName"], ["BedTypeStateId"] = g.State["BedTypeStateId"],
-                    ["StateBedTypeDisplayOrder"] = g.State["DisplayOrder"],
-                    ["AvailableBedsSum"] = capacity - inUse, ["AvailableBedRatio"] = capacity > 0 ? inUse * 100 / capacity : 0,
-                    ["TotalCapacity"] = capacity, ["TotalCensus"] = inUse,
-                    ["CensusData"] = new JArray(g.Rows.Select(x => CensusRow(f, x.Row, x.Bed))),
-                };
-            })),
         };
+    }
+
+    JObject CensusFacility(JObject f)
+    {
+        var facility = FacilityFields(f);
+        facility["StateBedTypeData"] = new JArray(CensusGroups(f).Select(g =>
+        {
+            int capacity = Sum(g.Rows, "Capacity"), inUse = Sum(g.Rows, "Census");
+            return new JObject
+            {
+                ["StateBedTypeName"] = g.State["StateBedTypeName"], ["BedTypeStateId"] = g.State["BedTypeStateId"],
+                ["StateBedTypeDisplayOrder"] = g.State["DisplayOrder"],
+                ["AvailableBedsSum"] = capacity - inUse, ["AvailableBedRatio"] = capacity > 0 ? inUse * 100 / capacity : 0,
+                ["TotalCapacity"] = capacity, ["TotalCensus"] = inUse,
+                ["CensusData"] = new JArray(g.Rows.Select(x => CensusRow(f, x.Row, x.Bed))),
+            };
+        }));
+        return facility;
     }
 
     JObject CensusRow(JObject f, JObject r, JObject bed)

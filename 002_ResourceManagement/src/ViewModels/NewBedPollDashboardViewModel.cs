@@ -1670,6 +1670,16 @@ namespace ResourceManagement.ViewModels
 									IsExpandable = itm.BedPollFacilityCensus.Any() && itm.BedPollFacilityCensus.Count(t => t.IsCensusDataExists) > 2,
 									IsSelected = false,
 									RegionName = itm.RegionName,
+									FacilityName = itm.FacilityName,
+									LastUpdatedOn = itm.LastUpdatedOn,
+									LicenseBeds = itm.LicenseBeds,
+									WillingToHost = itm.WillingToHost,
+									StaffCount = itm.StaffCount,
+									FacilityMetadataId = itm.FacilityMetadataId,
+									FacilityMetadataVersion = itm.FacilityMetadataVersion,
+									FacilityCommentId = itm.FacilityCommentId,
+									FacilityCommentVersion = itm.FacilityCommentVersion,
+									IsNewRow = itm.IsNewRow,
 									EditImage = "expand_n.png"
 								};
 

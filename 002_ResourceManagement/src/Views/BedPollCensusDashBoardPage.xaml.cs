@@ -333,7 +333,7 @@ namespace ResourceManagement.Views
 
         private void UnSubscribeFromHospitalEdit()
         {
-            MessagingCenter.Unsubscribe<NewBedPollCensusAccordion>(this, "BedPollHospitalCensusEdit");
+            MessagingCenter.Unsubscribe<NewBedPollCensusAccordion, AccordionBedPollCensusDataSource>(this, "BedPollHospitalCensusEdit");
         }
 
 
