@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Webkit;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using ResourceManagement.Droid;
-using ResourceManagement.Models;
 using ResourceManagement.NewViews;
 using ResourceManagement.Renderers;
 using ResourceManagement.Views;
@@ -33,13 +31,13 @@ namespace ResourceManagement.Tests
 			});
 
 			Environment.SetEnvironmentVariable("RM_SIGNIN_USER", "bill");
-			await host.OnMain(() => main.FindByName<ListView>("listView").SelectedItem = Menu(main).Single(t => t.Title == "Logout"));
+			await host.OnMain(() => main.FindByName<ListView>("listView").SelectedItem = StartTests.Menu(main).Single(t => t.Title == "Logout"));
 			var again = await host.WaitFor(() => Application.Current.MainPage is NewMainPage page && page != main ? page : null, "the main page again");
 			await host.WaitForPage<BedPollCensusDashBoardPage>();
 
 			Assert.Equal("|||False|0", session);
 			Assert.Equal("bill", App.Token);
-			Assert.Equal(new[] { "BedPoll Census", "Logout" }, await host.OnMain(() => Menu(again).Select(t => t.Title).ToArray()));
+			Assert.Equal(new[] { "BedPoll Census", "Logout" }, await host.OnMain(() => StartTests.Menu(again).Select(t => t.Title).ToArray()));
 			var printed = host.Printed.Substring(host.Printed.IndexOf("[page] LogoutPage"));
 			var lines = new[] { "[page] LogoutPage", "[loading] Logging out", "[toast] Redirecting to login page", "[page] LoginPage", "[sign-in] bill", "[page] NewMainPage \"RM\"", "[page] BedPollCensusDashBoardPage" };
 			Assert.All(lines, line => Assert.Contains(line, printed));
@@ -78,7 +76,5 @@ namespace ResourceManagement.Tests
 			Assert.Equal(4, controls.Count);
 			Assert.All(controls, c => Assert.Equal($"{Resource.Drawable.picker}|15|Dip|{Android.Graphics.Color.Black}", $"{c.BackgroundResourceId}|{c.TextSize}|{c.TextSizeUnit}|{c.HintTextColor}"));
 		}
-
-		static IEnumerable<MasterPageAppLink> Menu(NewMainPage main) => (IEnumerable<MasterPageAppLink>)main.FindByName<ListView>("listView").ItemsSource;
 	}
 }

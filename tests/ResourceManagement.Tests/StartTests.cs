@@ -58,6 +58,6 @@ namespace ResourceManagement.Tests
 			return await host.OnMain(() => Menu(main).Single(t => t.IsActive).Title + ": " + string.Join(", ", Menu(main).Select(t => t.Title)));
 		}
 
-		static IEnumerable<MasterPageAppLink> Menu(NewMainPage main) => (IEnumerable<MasterPageAppLink>)main.FindByName<ListView>("listView").ItemsSource;
+		internal static IEnumerable<MasterPageAppLink> Menu(NewMainPage main) => (IEnumerable<MasterPageAppLink>)main.FindByName<ListView>("listView").ItemsSource;
 	}
 }
