@@ -1631,6 +1631,8 @@ namespace ResourceManagement.ViewModels
 		{
 			string errorMsg = null;
 			List<AccordionBedPollCensusDataSource> facDetails = null;
+			// Each load builds its own rows: the dashboard can run two loads at once.
+			AccordionBedPollCensusDataSource model = null;
 
 			var reqObject = new CensusRequestObject
 			{
