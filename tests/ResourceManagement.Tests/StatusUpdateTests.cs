@@ -82,6 +82,14 @@ namespace ResourceManagement.Tests
 			var services = host.Server.Data["Facilities"].First(f => (int)f["FacilityId"] == 201)["Services"];
 			Assert.Equal(new[] { "3", "Closed", "4", "Power cut" }, new[] { "StatusId", "Value", "ReasonId", "Comment" }.Select(k => (string)services[0][k]));
 			Assert.Equal("9", (string)services[3]["Value"]);
+
+			// Opened again, the service shows its saved reason.
+			editor = await Edit(host, dashboard, "Mercy General Hospital");
+			Assert.Equal("Internal disaster", await host.OnMain(() =>
+			{
+				TapService(editor, "Emergency Department");
+				return AppHost.Find<Picker>(editor, p => p.IsVisible && p.ItemsSource != null).SelectedItem;
+			}));
 		}
 
 		[Fact]

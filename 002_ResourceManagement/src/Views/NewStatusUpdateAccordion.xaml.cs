@@ -719,7 +719,6 @@ namespace ResourceManagement.Views
 					Margin = new Thickness(5,0,5,0),
 					TextColor = Color.Black,
 					IsVisible = AccordianInnerListdata.Any(t => t.HasReasonsConfigured && t.IsStatusChecked),
-					SelectedItem = selReason
 				};
 				if (string.IsNullOrEmpty(selReason))
 				{
@@ -738,6 +737,7 @@ namespace ResourceManagement.Views
 						}
 					}
 					Reasonspicker.ItemsSource = _reasonsPickerItemSource;
+					Reasonspicker.SelectedItem = selReason;
 				}
 				// Each build creates a new picker, so the handler is attached once per picker.
 				Reasonspicker.SelectedIndexChanged += Reasonspicker_SelectedIndexChanged;
