@@ -51,8 +51,8 @@ namespace ResourceManagement
 
 		void EnsureAuthentication()
 		{
-			// The flag is static, so only the first App instance subscribes to the sign-in
-			// message.
+			// The flag is static, so the sign-in message is subscribed once for the process; the
+			// subscription acts on the current App, also when the platform recreates it.
 			if (!IsSubscribedToAuthenticationChanged)
 			{
 				SubscribeToAuthenticationChanged();
@@ -110,18 +110,20 @@ namespace ResourceManagement
 
 		void SubscribeToAuthenticationChanged()
 		{
-			MessagingCenter.Subscribe<AuthenticationChanged>(this, "AuthenticationChanged", (AuthenticationChanged sender) =>
+			// Logout resets the flag, so a later App drops the earlier subscription before making its own.
+			UnsubscribeFromAuthenticationChanged();
+			MessagingCenter.Subscribe<AuthenticationChanged>(typeof(App), "AuthenticationChanged", (AuthenticationChanged sender) =>
 			{
 				if (sender != null && sender.IsAuthenticated)
 				{
-					NavigateToMainPage();
+					((App)Current).NavigateToMainPage();
 				}
 			});
 		}
 
 		void UnsubscribeFromAuthenticationChanged()
 		{
-			MessagingCenter.Unsubscribe<AuthenticationChanged>(this, "AuthenticationChanged");
+			MessagingCenter.Unsubscribe<AuthenticationChanged>(typeof(App), "AuthenticationChanged");
 		}
 
 		#endregion

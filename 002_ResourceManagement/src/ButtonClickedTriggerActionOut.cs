@@ -3,13 +3,13 @@ using Xamarin.Forms;
 namespace ResourceManagement
 {
 	/// <summary>
-	/// Also targets 180 degrees, so running it after the In action leaves the image unchanged.
+	/// Rotates the arrow image back to 0 degrees over 200 ms, undoing the In action.
 	/// </summary>
 	public class ButtonClickedTriggerActionOut : TriggerAction<Image>
     {
         protected override void Invoke(Image sender)
         {            
-            sender.RotateTo(180, 200, Easing.Linear);
+            sender.RotateTo(0, 200, Easing.Linear);
 
         }
     }

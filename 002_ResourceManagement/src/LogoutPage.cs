@@ -52,8 +52,8 @@ namespace ResourceManagement
         {
             UserDialogs.Instance.Toast("Redirecting to login page");
            
-            // On iOS the stack is popped and LoginPage replaces MainPage; elsewhere LoginPage is
-            // pushed on top of the existing stack.
+            // On iOS the stack is popped first; on every platform LoginPage replaces MainPage, so
+            // no signed-in page stays below it.
             if (Device.OS == TargetPlatform.iOS)
             {
                 await Navigation.PopToRootAsync();
@@ -61,7 +61,7 @@ namespace ResourceManagement
             }
             else
             {
-                await Navigation.PushAsync(new LoginPage());
+                Application.Current.MainPage = new NavigationPage(new LoginPage());
             }
         }
     }

@@ -45,6 +45,18 @@ namespace ResourceManagement
 			}
 		}
 
+		/// <summary>
+		/// Clear raises Reset without the old items, so they are unhooked here first.
+		/// </summary>
+		protected override void ClearItems()
+		{
+			foreach (var item in this)
+			{
+				item.PropertyChanged -= ItemPropertyChanged;
+			}
+			base.ClearItems();
+		}
+
 		private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			// Replace passes the item as both new and old, so hooked items are neither hooked nor

@@ -24,18 +24,18 @@ namespace ResourceManagement.Droid
 				Control.SetBackgroundResource(Resource.Drawable.entry);
 				Control.SetHintTextColor(Android.Graphics.Color.Gray);
 
-				// The cast throws if the Entry is not a MyEntry, since every Entry uses this
-				// renderer.
-				ValidateEntry = (MyEntry)e.NewElement;
+				// Every Entry uses this renderer; a plain Entry gives null and is not validated.
+				ValidateEntry = e.NewElement as MyEntry;
 				// Validation runs on each text change, not on first display, so an untouched
-				// required field shows no warning.
+				// required field shows no warning. Hooked once, whatever the element changes.
+				Control.TextChanged -= Control_TextChanged;
 				Control.TextChanged += Control_TextChanged;
 			}
 		}
 
 		public void Control_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
 			{
-			if ((this.ValidateEntry.IsRequried) && (Control != null))
+			if ((this.ValidateEntry != null && this.ValidateEntry.IsRequried) && (Control != null))
 			{
 
 				// Empty text sets the warning background and error message; any text brings back

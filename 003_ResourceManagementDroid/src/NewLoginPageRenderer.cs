@@ -25,9 +25,9 @@ namespace ResourceManagement.Droid
 			var activity = this.Context as Activity;
 
 			// ADAL needs the hosting Android activity to show its sign-in UI, so the page gets it
-			// here before any login call. The cast gives null if the element is not a
-			// NewLoginPage.
-			formsPage.PlatformParameters = new PlatformParameters(activity);
+			// here before any login call. The cast gives null when the page is torn down.
+			if (formsPage != null)
+				formsPage.PlatformParameters = new PlatformParameters(activity);
 		}
 	}
 }

@@ -23,10 +23,10 @@ namespace ResourceManagement.Tests
 			var main = await host.WaitFor(() => Application.Current.MainPage as NewMainPage, "the main page");
 			await host.WaitForPage<StatusUpdateDashboardPage>();
 			string session = null;
-			// What the session holds once the logout page has appeared: token, profile, menu, cookies, cached tokens.
+			// What the session holds once logout has shown the login page: token, profile, menu, cookies, cached tokens.
 			await host.OnMain(() => Application.Current.PageAppearing += (s, page) =>
 			{
-				if (page is LogoutPage)
+				if (page is LoginPage && session == null)
 					session = $"{App.Token}|{App.UserIdentityData}|{App.MenuItems}|{CookieManager.Instance.HasCookies()}|{TokenCache.DefaultShared.Count}";
 			});
 

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Content;
 using Newtonsoft.Json.Linq;
+using ResourceManagement.Droid;
 using ResourceManagement.Models;
 using ResourceManagement.NewViews;
 using ResourceManagement.Views;
@@ -37,6 +40,20 @@ namespace ResourceManagement.Tests
 			Assert.IsType<LoginPage>(await host.OnMain(() => AppHost.Visible));
 			Assert.Null(App.Token);
 			Assert.DoesNotContain("[loading]", host.Printed);
+		}
+
+		[Fact]
+		public async Task AnAppRecreatedAfterACancelledSignInOpensItsOwnMainPage()
+		{
+			await using var host = await AppHost.StartAsync(null);
+			await host.WaitForLine("[sign-in] cancelled");
+
+			// Android recreates the activity, and with it the application, then the user signs in.
+			Environment.SetEnvironmentVariable("RM_SIGNIN_USER", "alice");
+			await Task.Run(() => new Android.App.Instrumentation().StartActivitySync(new Intent(Android.App.Application.Context, typeof(MainActivity))));
+			await host.WaitForLine("[sign-in] alice");
+
+			await host.WaitFor(() => Application.Current.MainPage as NewMainPage, "the recreated app's main page");
 		}
 
 		[Fact]

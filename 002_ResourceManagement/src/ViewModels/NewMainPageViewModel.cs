@@ -1,3 +1,4 @@
+using Acr.UserDialogs;
 using Newtonsoft.Json;
 using ResourceManagement.Models;
 using ResourceManagement.ViewModels;
@@ -68,15 +69,15 @@ namespace ResourceManagement.ViewModels
         /// </summary>
         private async void InitLoad()
         {
-            // ConfigureAwait(false) means the remaining work, including the menu updates, may run
-            // off the UI thread.
+            // Nothing follows the await here; the load itself resumes on the UI thread, where the
+            // menu is updated.
             await GetAppAccessFromUserIdentity().ConfigureAwait(false);
         }
 
         /// <summary>
         /// Posts a user identity request with the bearer token, stores the returned identity in
-        /// App.UserIdentityData and then builds the menu. Non-success status, empty data and any
-        /// exception all leave the menu unbuilt with no error shown.
+        /// App.UserIdentityData and then builds the menu. A non-success status or any exception
+        /// leaves the menu unbuilt and shows an error toast; empty data leaves it unbuilt.
         /// </summary>
         private async Task GetAppAccessFromUserIdentity()
         {
@@ -95,11 +96,11 @@ namespace ResourceManagement.ViewModels
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
                 var uri = Constants.ServiceBaseUrl + Constants.GetUserIdentityResourceUrl;
                 // A new HttpClient is created for each call.
-                var result = await client.PostAsync(uri, requestContent).ConfigureAwait(false);
+                var result = await client.PostAsync(uri, requestContent);
 
                 if (result != null && result.IsSuccessStatusCode)
                 {
-                    var json = await result.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var json = await result.Content.ReadAsStringAsync();
                     var response = JsonConvert.DeserializeObject<ServiceResponse<UserIdentityResponse>>(json);
                     if (response != null && response.Data != null)
                     {
@@ -107,10 +108,15 @@ namespace ResourceManagement.ViewModels
                         await LoadMasterPageItems();
                     }
                 }
+                else
+                {
+                    UserDialogs.Instance.Toast("An error occured while loading data");
+                }
 
             }
             catch (Exception)
             {
+                UserDialogs.Instance.Toast("An exception occured while loading data");
             }
         }
         /// <summary>
