@@ -115,6 +115,12 @@ namespace ResourceManagement.Tests
 			var groups = await host.WaitForPage<SearchGroupsPage>();
 			await host.WaitFor(() => Tick(groups, "welbeza ICU Nurses"), "the groups");
 			await host.OnMain(() => AppHost.Tap(Tick(groups, "welbeza ICU Nurses")));
+			// A search that finds only the picked group leaves no list; removing the group puts it back there.
+			await host.OnMain(() => groups.FindByName<SearchBar>("SearchFor").Text = "ICU");
+			await host.WaitFor(() => Names(groups, "GroupslistView") == "", "the search for ICU");
+			await host.OnMain(() => AppHost.Tap(Untick(groups, "SelectedGroupslistView", "welbeza ICU Nurses")));
+			Assert.Equal("welbeza ICU Nurses|", await host.OnMain(() => Names(groups, "GroupslistView") + "|" + Names(groups, "SelectedGroupslistView")));
+			await host.OnMain(() => AppHost.Tap(Tick(groups, "welbeza ICU Nurses")));
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(groups, b => b.Text == "Done")));
 			await host.WaitFor(() => AppHost.Visible == create && Entry(create, "GroupsEntry").Text == "welbeza ICU Nurses", "the group on the create page");
 
@@ -151,13 +157,18 @@ namespace ResourceManagement.Tests
 			await host.OnMain(() => AppHost.Tap(Tick(members, "Jordan Lee")));
 			await host.OnMain(() => AppHost.Tap(Tick(members, "Joanne Kim")));
 			Assert.Equal("Jordan Pratt|Joanne Kim, Jordan Lee", await host.OnMain(() => Names(members, "AvailableMembers") + "|" + Names(members, "SelectedMemberslistView")));
-			await host.OnMain(() => AppHost.Tap(AppHost.Find<Image>(members.FindByName<ListView>("SelectedMemberslistView"), i => i.Parent.BindingContext is Models.SearchMembersDatum d && d.DisplayName == "Jordan Lee")));
+			await host.OnMain(() => AppHost.Tap(Untick(members, "SelectedMemberslistView", "Jordan Lee")));
 			Assert.Equal("Jordan Lee, Jordan Pratt|Joanne Kim", await host.OnMain(() => Names(members, "AvailableMembers") + "|" + Names(members, "SelectedMemberslistView")));
 
 			// An empty search sends nothing, so the results stay (the server would list everyone).
 			await host.OnMain(() => members.FindByName<SearchBar>("SearchFor").Text = "");
 			await Task.Delay(500);
 			Assert.Equal("Jordan Lee, Jordan Pratt", await host.OnMain(() => Names(members, "AvailableMembers")));
+			// A search that finds only picked members leaves no list; removing one puts it back there.
+			await Search(host, members, "Joanne", "");
+			await host.OnMain(() => AppHost.Tap(Untick(members, "SelectedMemberslistView", "Joanne Kim")));
+			Assert.Equal("Joanne Kim|", await host.OnMain(() => Names(members, "AvailableMembers") + "|" + Names(members, "SelectedMemberslistView")));
+			await host.OnMain(() => AppHost.Tap(Tick(members, "Joanne Kim")));
 
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(members, b => b.Text == "Done")));
 			await host.WaitFor(() => AppHost.Visible == create && Entry(create, "MembersEntry").Text == "Joanne Kim", "the selection on the create page");
@@ -273,5 +284,8 @@ namespace ResourceManagement.Tests
 		/// <summary>The checkbox image of the row showing this name.</summary>
 		static Image Tick(Page page, string name) =>
 			AppHost.Descendants(page).OfType<Grid>().Where(g => Labels(g).FirstOrDefault() == name).Select(g => AppHost.Find<Image>(g)).FirstOrDefault();
+
+		/// <summary>The remove image of the row showing this name in the list of picks.</summary>
+		static Image Untick(Page page, string list, string name) => AppHost.Find<Image>(page.FindByName<ListView>(list), i => Labels(i.Parent).FirstOrDefault() == name);
 	}
 }

@@ -186,14 +186,19 @@ namespace ResourceManagement.MessagingViews
             var childElement = ((Image)sender).Parent as StackLayout;
             Datum item = childElement.BindingContext as Datum;
 
-            Datum selected_item = SelectedDataitems.FirstOrDefault(x => x.Id == item.Id);
-            selected_item.IsChecked = false;
-            selected_item.ImagePath = "checkbox_no.png";
+            Datum selected_item = item == null ? null : SelectedDataitems.FirstOrDefault(x => x.Id == item.Id);
+            if (selected_item != null)
+            {
+                selected_item.IsChecked = false;
+                selected_item.ImagePath = "checkbox_no.png";
+            }
 
             if (item != null)
             {
                 item.IsChecked = true;
                 item.ImagePath = "checkbox_n.png";
+                // A search that found nothing new leaves no list, so the group gets a new one.
+                SearchGroupsVm.GroupsList = SearchGroupsVm.GroupsList ?? new TrulyObservableCollection<Datum>();
                 SearchGroupsVm.GroupsList.Add(item);
 
                 SearchGroupsVm.SelectedGroupsList.Remove(item);

@@ -174,6 +174,8 @@ namespace ResourceManagement.MessagingViews
                 // available list.
                 searchstate.IsChecked = true;
                 searchstate.ImagePath = "checkbox_n.png";
+                // A search that found nothing new leaves no list, so the member gets a new one.
+                SearchMembersVm.MembersList = SearchMembersVm.MembersList ?? new TrulyObservableCollection<SearchMembersDatum>();
                 SearchMembersVm.MembersList.Add(searchstate);
                 SearchMembersVm.SelectedMembersList.Remove(searchstate);
                 AvailableMembers.ItemsSource = SearchMembersVm.MembersList?.OrderBy(t => t.DisplayName);
