@@ -23,8 +23,8 @@ namespace ResourceManagement.NewViews
             // selection only through the Done message, not through the list it passed in.
             SelectedDataitems = selectedMembersList != null && selectedMembersList.Any() ? selectedMembersList : new TrulyObservableCollection<SearchMembersDatum>();
             SearchMembersVm = new SearchMembersViewModel(null, SelectedDataitems);
-            SearchMembersList = SearchMembersVm.MembersList;
-            AvailableMembers.ItemsSource = SearchMembersVm.MembersList;
+            SearchMembersList = new TrulyObservableCollection<SearchMembersDatum>();
+            AvailableMembers.ItemsSource = SearchMembersList;
             SelectedMemberslistView.ItemsSource = SelectedDataitems;
             SearchFor.TextChanged += (sender, e) => FilterLocations(SearchFor.Text);
             SearchFor.SearchButtonPressed += (sender, e) => FilterLocations(SearchFor.Text);
@@ -45,8 +45,9 @@ namespace ResourceManagement.NewViews
         public async void FilterLocations(string filter)
         {
             await SearchMembersVm.GetMembersAsync(filter);
-            // Each search result is shown sorted by first name.
-            AvailableMembers.ItemsSource = SearchMembersVm?.MembersList?.OrderBy(t => t.FirstName);
+            // Each search result is shown sorted by first name, in the list that ticks and removals change.
+            SearchMembersList = SearchMembersVm.MembersList = new TrulyObservableCollection<SearchMembersDatum>(SearchMembersVm.MembersList?.OrderBy(t => t.FirstName) ?? Enumerable.Empty<SearchMembersDatum>());
+            AvailableMembers.ItemsSource = SearchMembersList;
         }
 
         public void OnDoneBtnClicked(object sender, EventArgs e)

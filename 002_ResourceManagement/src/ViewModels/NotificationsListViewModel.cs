@@ -233,6 +233,7 @@ namespace ResourceManagement.ViewModels
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.Toast("An exception occured while loading data");
             }
             finally { IsBusy = false; }
 

@@ -83,10 +83,10 @@ namespace ResourceManagement.ViewModels
                 HttpClient client = new HttpClient { };
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
                 string url = Constants.ServiceBaseUrl + Constants.GetNotificationGroupsResourceUrl;
-                var response = await client.PostAsync(url, content).ConfigureAwait(false);
+                var response = await client.PostAsync(url, content);
                 if (response.IsSuccessStatusCode)
                 {
-                    var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var responseContent = await response.Content.ReadAsStringAsync();
                     var res = JsonConvert.DeserializeObject<ResponseObject>(responseContent);
                     if (res.AcknowledgeType == "Success")
                     {
@@ -106,8 +106,8 @@ namespace ResourceManagement.ViewModels
                                 });
                             }
                         }
-                        IsBusy = false;
                     }
+                    IsBusy = false;
                 }
                 else
                 {
@@ -117,6 +117,7 @@ namespace ResourceManagement.ViewModels
             catch (Exception)
             {
                 IsBusy = false;
+                UserDialogs.Instance.Toast("An exception occured while searching groups");
             }
         }
 
@@ -165,7 +166,7 @@ namespace ResourceManagement.ViewModels
             }
             else
             {
-                Device.BeginInvokeOnMainThread(async () =>
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     try
                     {

@@ -92,10 +92,10 @@ namespace ResourceManagement.ViewModels
                 HttpClient client = new HttpClient { };
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
                 string url = Constants.ServiceBaseUrl + Constants.GetNotificationMembersResourceUrl;
-                var response = await client.PostAsync(url, content).ConfigureAwait(false);
+                var response = await client.PostAsync(url, content);
                 if (response.IsSuccessStatusCode)
                 {
-                    var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var responseContent = await response.Content.ReadAsStringAsync();
                     var res = JsonConvert.DeserializeObject<SearchMembersResObject>(responseContent);
                     if (res.AcknowledgeType == "Success")
                     {
@@ -116,8 +116,8 @@ namespace ResourceManagement.ViewModels
                                 });
                             }
                         }
-                        IsBusy = false;
                     }
+                    IsBusy = false;
                 }
                 else
                 {
@@ -127,6 +127,7 @@ namespace ResourceManagement.ViewModels
             catch (Exception)
             {
                 IsBusy = false;
+                UserDialogs.Instance.Toast("An exception occured while searching");
             }
         }
 
@@ -175,7 +176,7 @@ namespace ResourceManagement.ViewModels
             }
             else
             {
-                Device.BeginInvokeOnMainThread(async () =>
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     try
                     {

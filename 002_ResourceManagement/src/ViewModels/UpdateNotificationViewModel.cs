@@ -289,6 +289,7 @@ namespace ResourceManagement.ViewModels
 
         private void SetDeliveryMethodImage()
         {
+            EmailImage = PhoneImage = CellImage = TextImage = null;
             if (DeliveryMethodIdList != null && DeliveryMethodIdList.Count > 0)
             {
                 // Ids that match none of the four delivery constants are skipped and get no image.
@@ -313,9 +314,7 @@ namespace ResourceManagement.ViewModels
                 }
             }
 
-            // These checks fill only images that are still null. An image set to "used" by an
-            // earlier call on this instance is kept even if a later list no longer has that
-            // channel.
+            // Every channel not set to "used" above gets its "not used" image.
             if (EmailImage == null)
             {
                 EmailImage = ImageSource.FromFile("email_n_deliv.png");
@@ -367,10 +366,10 @@ namespace ResourceManagement.ViewModels
 
         public async Task GetMembersAndGroupsAsync_old(string Id)
         {
-            await Task.Run(() => { GetMembersAndGroups_old(Id); });
+            await Task.Run(() => GetMembersAndGroups_old(Id));
         }
 
-        private async void GetMembersAndGroups_old(string id)
+        private async Task GetMembersAndGroups_old(string id)
         {
             try
             {
@@ -409,6 +408,7 @@ namespace ResourceManagement.ViewModels
 
                         if (getNotificationRespObj.Data.NotificationMembers.Count != 0)
                         {
+                            MembersBuilder.Clear();
                             foreach (var Mem in getNotificationRespObj.Data.NotificationMembers)
                             {
                                 // The last entry is found by comparing each member with
@@ -424,13 +424,12 @@ namespace ResourceManagement.ViewModels
                                 MembersBuilder.Append(Mem.PersonFirstName + " " + Mem.PersonLastName + ", ");
                             }
 
-                            // MembersBuilder is a field that is never cleared, so every call
-                            // appends to the text from earlier calls.
                             MembersLbl = MembersBuilder.ToString();
                         }
 
                         if (getNotificationRespObj.Data.NotificationGroups.Count != 0)
                         {
+                            GroupsBuilder.Clear();
                             foreach (var Grp in getNotificationRespObj.Data.NotificationGroups)
                             {
                                 // The last group ends with ";" instead of ", ", so "A" and "B"
@@ -540,7 +539,8 @@ namespace ResourceManagement.ViewModels
                 }
                 catch (Exception)
                 {
-
+                    HasError = true;
+                    ErrorMessage = "Unable to send an update message";
                 }
             }
             else

@@ -248,6 +248,7 @@ namespace ResourceManagement.ViewModels
                         }
                         if (ResponseData.NotificationMembers.Count != 0)
                         {
+                            MembersBuilder.Clear();
                             foreach (var member in ResponseData.NotificationMembers)
                             {
                                 // The comparison with LastOrDefault picks out the final element so
@@ -264,6 +265,7 @@ namespace ResourceManagement.ViewModels
                         }
                         if (ResponseData.NotificationGroups.Count != 0)
                         {
+                            GroupsBuilder.Clear();
                             foreach (var group in ResponseData.NotificationGroups)
                             {
                                 if (group == ResponseData.NotificationGroups.LastOrDefault())
@@ -296,7 +298,7 @@ namespace ResourceManagement.ViewModels
             }
             else
             {
-                Device.BeginInvokeOnMainThread(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     PopulateInitLoad(selectitem);
                 });
@@ -359,6 +361,8 @@ namespace ResourceManagement.ViewModels
                 catch (Exception)
                 {
                 }
+            // Loading has ended, whatever its outcome, so the indicator goes off.
+            Device.BeginInvokeOnMainThread(() => IsIndicatorVisible = false);
             if (!string.IsNullOrEmpty(errorMsg))
                 UserDialogs.Instance.Toast(errorMsg);
         }
