@@ -193,8 +193,9 @@ public class CensusData : INotifyPropertyChanged
 	private void RefreshAvailableBeds()
 	{
 		// OnValidate sets Errors, and so ErrorMessage, before HasError is raised. Listeners
-		// reacting to HasError already see the new message.
+		// reacting to HasError already see the new message, and the error colours follow it.
 		HasError = OnValidate();
+		SetErrorColors();
 
 		if (!HasError)
 		{

@@ -84,7 +84,7 @@ namespace ResourceManagement.Tests
 		}
 
 		[Fact]
-		public async Task CensusChecksShowTheirMessagesAndBlockTheSave()
+		public async Task CensusChecksShowTheirMessagesAndBlockTheSaveUntilCorrected()
 		{
 			await using var host = await AppHost.StartAsync("bill");
 			var page = await host.WaitForPage<BedPollCensusDashBoardPage>();
@@ -111,10 +111,18 @@ namespace ResourceManagement.Tests
 			Assert.Same(edit, await host.OnMain(() => AppHost.Visible));
 			var row = Census(host, "c203-21");
 			Assert.Equal((12, 3, 1), ((int)row["Capacity"], (int)row["Census"], (int)row["Version"]));
+
+			// Capacity is checked against the census as edited (1), not as loaded (3).
+			await Type(census, "1");
+			Assert.Equal("2 1 1", await Type(capacity, "2"));
+			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(edit, b => b.Text == "Save")));
+			await host.WaitForPage<BedPollCensusDashBoardPage>();
+			row = Census(host, "c203-21");
+			Assert.Equal((2, 1), ((int)row["Capacity"], (int)row["Census"]));
 		}
 
 		[Fact]
-		public async Task AStaleVersionIsRefusedAndYesReloadsTheCensus()
+		public async Task AStaleOrFailedSaveIsReportedAndYesReloadsTheCensus()
 		{
 			await using var host = await AppHost.StartAsync("bill");
 			var page = await host.WaitForPage<BedPollCensusDashBoardPage>();
@@ -135,6 +143,25 @@ namespace ResourceManagement.Tests
 			grid = await OpenBedType(host, edit, "Emergency Dept", h => h.Content == null);
 			Assert.Equal("12 6 6", await host.OnMain(() => Shown(grid).Split("Avl ED - Treatment Spaces ")[1]));
 			Assert.Same(edit, await host.OnMain(() => AppHost.Visible));
+
+			// The server cannot be reached, then it refuses bill's session: each save is reported
+			// as failed, and No keeps the page with its edit.
+			const string failed = "[confirm] Error: An error occured while saving data. Do you want to reload the data and try again? [Yes/No]";
+			await host.OnMain(() => Entries(grid)[1].Text = "4");
+			await Unreachable(host, true);
+			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(edit, b => b.Text == "Save")));
+			await host.WaitForLine(failed);
+			Assert.True(UserDialogs.AnswerConfirm(false));
+			await Unreachable(host, false);
+			lock (host.Server.Data)
+				host.Server.Data["Users"].First(u => (string)u["UserName"] == "bill")["UserName"] = "former bill";
+			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(edit, b => b.Text == "Save")));
+			await host.WaitFor(() => host.Printed.Split(failed).Length == 3, "the second failed save");
+			Assert.True(UserDialogs.AnswerConfirm(false));
+			Assert.Equal("12 4 8", await host.OnMain(() => Shown(grid).Split("Avl ED - Treatment Spaces ")[1]));
+			Assert.Same(edit, await host.OnMain(() => AppHost.Visible));
+			Assert.Equal(6, (int)Census(host, "c203-21")["Census"]);
+			Assert.DoesNotContain("[crash]", host.Printed);
 		}
 
 		[Fact]
@@ -180,6 +207,10 @@ namespace ResourceManagement.Tests
 			await Task.Delay(500);
 			Assert.Single(host.Printed.Substring(before).Split('\n'), l => l == "[loading] Loading Census Data");
 		}
+
+		/// <summary>Points the app at a port where nothing listens, as when the server cannot be reached, or back at the server.</summary>
+		static Task Unreachable(AppHost host, bool unreachable) =>
+			host.OnMain(() => ResourceManagement.Constants.ServiceBaseUrl = unreachable ? "http://127.0.0.1:1/m-PortalApi/api/" : host.Server.BaseUrl);
 
 		static Picker Picker(Page page, string name) => name == null
 			? AppHost.Find<Picker>(page, p => p.Title == "Resource Type")

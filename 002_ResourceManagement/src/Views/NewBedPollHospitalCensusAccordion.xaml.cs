@@ -328,8 +328,8 @@ namespace ResourceManagement.Views
 
 
             // Integer division truncates the ratio. Census 17 of capacity 20 gives 85, which is
-            // yellow. 169 of 200 gives 84, which is green. 199 of 200 gives 99, which returns
-            // Color.Default. Zero capacity gives 0 and so green.
+            // yellow. 169 of 200 gives 84, which is green. 199 of 200 gives 99, which is red.
+            // Zero capacity gives 0 and so green.
             int percentage = capacitySum == 0 ? 0 : censusSum * 100 / capacitySum;
 
             // Determine the color based on the calculated percentage
@@ -341,7 +341,7 @@ namespace ResourceManagement.Views
             {
                 return Color.Yellow;
             }
-            else if (percentage > 99)
+            else if (percentage >= 99)
             {
 
                 return Color.Red;
@@ -1031,8 +1031,8 @@ namespace ResourceManagement.Views
         }
 
         /// <summary>
-        /// Capacity must be a whole number. It may not fall below the loaded Census, and that lower
-        /// bound applies only when the loaded Census is positive. A valid entry is copied into
+        /// Capacity must be a whole number. It may not fall below the row's current CensusModified,
+        /// and that lower bound applies only when it is positive. A valid entry is copied into
         /// CapacityModified and resets the row's error colours.
         /// </summary>
         private void ValidateCapacity(MyEntry source, CensusData bindingData)
@@ -1047,7 +1047,7 @@ namespace ResourceManagement.Views
                 {
                     if (int.TryParse(source.Text, out enteredValue))
                     {
-                        if (bindingData.Census > 0 && enteredValue < bindingData.Census)
+                        if (bindingData.CensusModified > 0 && enteredValue < bindingData.CensusModified)
                         {
                             errMsg = $"Value should not be less than {bindingData.CensusModified}";
                         }
@@ -1649,7 +1649,16 @@ namespace ResourceManagement.Views
 
                         if (tasks != null && tasks.Any())
                         {
-                            await Task.WhenAll(tasks).ConfigureAwait(false);
+                            // A failed request faults its task, which is reported below rather
+                            // than thrown. Awaited without ConfigureAwait(false), so the bound
+                            // HasError and ErrorMessage below change on the main thread.
+                            try
+                            {
+                                await Task.WhenAll(tasks);
+                            }
+                            catch (Exception)
+                            {
+                            }
 
                             // Result is read only after faulted tasks are ruled out, since reading
                             // it on a faulted task throws. A faulted request is reported like a
@@ -1663,16 +1672,16 @@ namespace ResourceManagement.Views
                             }
                             else
                             {
-                                // Only an exact "Failure" acknowledgement is treated as a failed
-                                // save. A null result or any other value reaches the branch that
-                                // sets saved.
-                                if (tasks.Any(t => t.Status == TaskStatus.RanToCompletion && t.Result != null && t.Result.AcknowledgeType == "Failure"))
+                                // A "Failure" acknowledgement or no reply at all (a request the
+                                // service refused) is a failed save. Any other value reaches the
+                                // branch that sets saved.
+                                if (tasks.Any(t => t.Status == TaskStatus.RanToCompletion && (t.Result == null || t.Result.AcknowledgeType == "Failure")))
                                 {
                                     // A failed acknowledgement counts as a version conflict only
                                     // when its message contains "conflict" in any letter case. Any
                                     // other failure gets the generic prompt. Both set reload, so
                                     // the caller asks before reloading.
-                                    if (tasks.Any(t => !string.IsNullOrEmpty(t.Result.Message) && t.Result.Message.ToLower().Contains("conflict")))
+                                    if (tasks.Any(t => !string.IsNullOrEmpty(t.Result?.Message) && t.Result.Message.ToLower().Contains("conflict")))
                                     {
                                         HasError = hasErrors = true;
                                         errorMsg = "Version conflict detected. Do you want to reload the data and try again?";
