@@ -175,10 +175,20 @@ namespace ResourceManagement.Tests
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(detail, b => b.Text == "Cancel")));
 			await host.WaitForPage<BedPollCensusDashBoardPage>();
 
-			detail = await OpenNonHospital(host, page, "Oak Manor Care Center");
+			// A double tap opens Oak Manor twice; Cancel closes the copy on top.
+			await host.WaitFor(() => Tapped(NonHospitalRow(page, "Oak Manor Care Center"), g => (View)g.Children[2]) && Tapped(NonHospitalRow(page, "Oak Manor Care Center"), g => (View)g.Children[2]), "Oak Manor");
+			var top = await host.WaitFor(() => AppHost.Visible.Navigation.NavigationStack.Count == 3 ? AppHost.Visible as BedPollNonHospitalDetailPage : null, "two census pages");
+			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(top, b => b.Text == "Cancel")));
+			detail = await host.WaitFor(() => AppHost.Visible is BedPollNonHospitalDetailPage p && p != top ? p : null, "the census page below");
 			Assert.StartsWith("Oak Manor Care Center 05/01/2024 09:00:00 In facility Out of facility Hosting census Total Red 2 1 0 3 Yellow 5 0 1 6 Green 30 2 3 35 Willing to host 1 Staff count 25", await host.OnMain(() => Shown(detail)));
 			await host.OnMain(() => { detail.FindByName<MyEntry>("InFacilityRedEntry").Text = "7"; detail.FindByName<MyEntry>("StaffCountEntry").Text = "30"; });
 			Assert.Contains("Red 7 1 0 8 Yellow", await host.OnMain(() => Shown(detail)));
+			// A save while the server cannot be reached is reported, and the page stays.
+			await Unreachable(host, true);
+			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(detail, b => b.Text == "Save")));
+			await host.WaitForLine("[toast] An error occured while saving data.");
+			Assert.Same(detail, await host.OnMain(() => AppHost.Visible));
+			await Unreachable(host, false);
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(detail, b => b.Text == "Save")));
 
 			await host.WaitForPage<BedPollCensusDashBoardPage>();
@@ -186,6 +196,7 @@ namespace ResourceManagement.Tests
 			await host.OnMain(() => AppHost.Tap((View)NonHospitalRow(page, "Oak Manor Care Center").Children[3]));
 			Assert.Contains("Available: 15 Licensed: 60 Census: 45 In facility Out of facility Hosting census Total Red 7 1 0 8 Yellow", await host.OnMain(() => Shown(NonHospitalRow(page, "Oak Manor Care Center"))));
 			Assert.Equal((7, 30), ((int)Census(host, "n301-40")["AvailableInFacility"], (int)Facility(host, 301)["StaffCount"]));
+			Assert.DoesNotContain("[crash]", host.Printed);
 		}
 
 		[Fact]

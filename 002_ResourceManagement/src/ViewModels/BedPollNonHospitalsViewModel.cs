@@ -577,13 +577,14 @@ namespace ResourceManagement.ViewModels
         /// </summary>
         public async void UpdateNonHospitals_old(Object obj)
         {
-            // IsBusy and ActivityDescription are reset at the end only on paths that do not throw.
+            // IsBusy, ActivityDescription and bgcolor are reset at the end, also after a failed
+            // request.
             IsBusy = true;
             ActivityDescription = "Processing ...";
             bgcolor = "#1b9e9e";
             var censusDataList = new List<BedPollNonHospitalsUpdateCensusData>();
 
-            foreach (var censusData in censusDataListForNonHospitals.StateBedTypeData)
+            foreach (var censusData in censusDataListForNonHospitals.StateBedTypeData.Where(t => t.CensusData != null))
             {
                 foreach (var c in censusData.CensusData)
                 {
@@ -688,37 +689,49 @@ namespace ResourceManagement.ViewModels
 
             var serviceUrl = Constants.ServiceBaseUrl + Constants.SaveCensusDataResourceUrl;
 
-            var response = await client.PostAsync(serviceUrl, httpContent).ConfigureAwait(false);
-
-            // There are two separate messages: one for a reply whose acknowledge type is not
-            // "Success", and one for a non-success HTTP status.
-            if (response.IsSuccessStatusCode)
+            // Awaited without ConfigureAwait(false): started by the save command on the main
+            // thread, the bound properties below change there too. A failed request or an
+            // unreadable reply is reported like a non-success HTTP status.
+            try
             {
-                string responseJson = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                BedPollNonHospitalUpdateRespObj responseObj = JsonConvert.DeserializeObject<BedPollNonHospitalUpdateRespObj>(responseJson);
-                Page page = new Page();
-                if (responseObj.AcknowledgeType == "Success")
-                {
-                    // The error state is cleared only on an acknowledged success.
-                    MessagingCenter.Send(new NonHospitalCensusSaved(), "BedPollNonHospitalCensusSaved");
+                var response = await client.PostAsync(serviceUrl, httpContent);
 
-                    HasError = false;
-                    ErrorMessage = null;
+                // There are two separate messages: one for a reply whose acknowledge type is not
+                // "Success", and one for a non-success HTTP status.
+                if (response.IsSuccessStatusCode)
+                {
+                    string responseJson = await response.Content.ReadAsStringAsync();
+                    BedPollNonHospitalUpdateRespObj responseObj = JsonConvert.DeserializeObject<BedPollNonHospitalUpdateRespObj>(responseJson);
+                    Page page = new Page();
+                    if (responseObj.AcknowledgeType == "Success")
+                    {
+                        // The error state is cleared only on an acknowledged success.
+                        MessagingCenter.Send(new NonHospitalCensusSaved(), "BedPollNonHospitalCensusSaved");
+
+                        HasError = false;
+                        ErrorMessage = null;
+                    }
+                    else
+                    {
+                        HasError = true;
+                        ErrorMessage = "Unable to save data. Please try again.";
+                    }
+
                 }
                 else
                 {
                     HasError = true;
-                    ErrorMessage = "Unable to save data. Please try again.";
+                    ErrorMessage = "An error occured while saving data. Please try again.";
                 }
-
             }
-            else
+            catch (Exception)
             {
                 HasError = true;
                 ErrorMessage = "An error occured while saving data. Please try again.";
             }
             IsBusy = false;
             ActivityDescription = null;
+            bgcolor = "White";
 
 
         }
@@ -737,10 +750,20 @@ namespace ResourceManagement.ViewModels
             // toast or the broadcast happens.
             using (UserDialogs.Instance.Loading(Constants.DefaultProcessing, null, null, true, Constants.DefaultMaskType))
             {
-                var result = await NewSaveNonHospitalsAsync(obj).ConfigureAwait(false);
+                // A failed request faults the save; it is reported like a refused one.
+                try
+                {
+                    var result = await NewSaveNonHospitalsAsync(obj).ConfigureAwait(false);
 
-                errorMsg = result;
+                    errorMsg = result;
+                }
+                catch (Exception)
+                {
+                    errorMsg = "An error occured while saving data.";
+                }
             }
+            // The save is over: the button leaves its in-progress colour.
+            Device.BeginInvokeOnMainThread(() => bgcolor = "White");
             // A null or empty message counts as success.
             if (!string.IsNullOrEmpty(errorMsg))
             {
@@ -761,8 +784,8 @@ namespace ResourceManagement.ViewModels
         public async Task<string> NewSaveNonHospitalsAsync(Object obj)
         {
             string errorMsg = null;
-            // The background is switched to this colour when a save starts. It is set back to
-            // "White" only in the constructor.
+            // The background is switched to this colour when a save starts, and set back to
+            // "White" by NewUpdateNonHospitalsAsync when it ends.
             bgcolor = "#1b9e9e";
 
             // With no loaded data or no state groups, nothing is posted and null is returned. The
@@ -770,7 +793,7 @@ namespace ResourceManagement.ViewModels
             if (censusDataListForNonHospitals != null && censusDataListForNonHospitals.StateBedTypeData != null && censusDataListForNonHospitals.StateBedTypeData.Any())
             {
                 var censusDataList = new List<BedPollNonHospitalsUpdateCensusData>();
-                foreach (var censusData in censusDataListForNonHospitals.StateBedTypeData)
+                foreach (var censusData in censusDataListForNonHospitals.StateBedTypeData.Where(t => t.CensusData != null))
                 {
                     foreach (var c in censusData.CensusData)
                     {

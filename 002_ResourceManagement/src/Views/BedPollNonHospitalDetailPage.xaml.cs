@@ -43,8 +43,8 @@ namespace ResourceManagement.Views
         
 
         /// <summary>
-        /// Leaves NonHospitalsVm null, so Entry_TextChanged ignores every edit and the page never
-        /// subscribes to the save message.
+        /// Leaves NonHospitalsVm null, so Entry_TextChanged ignores every edit and Save has no
+        /// command to run.
         /// </summary>
         public BedPollNonHospitalDetailPage()
         {
@@ -92,13 +92,19 @@ namespace ResourceManagement.Views
             WillingToHostEntry.TextChanged += Entry_TextChanged;
             StaffCountEntry.TextChanged += Entry_TextChanged;
 
-            // Made only here, once per page instance; OnDisappearing removes it.
-            SubscribeToSave();
-
             SetCounterLabel();
 
         }
 
+        /// <summary>
+        /// The save subscription lives while the page is shown: made here, each time the page
+        /// appears, and removed again in OnDisappearing.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            SubscribeToSave();
+        }
 
         protected override void OnDisappearing()
         {
@@ -194,7 +200,8 @@ namespace ResourceManagement.Views
                     tagName = StaffCountText;
                 }
 
-                // Empty or non-integer text never counts and sets the group's error instead.
+                // Empty, negative or non-integer text never counts and sets the group's error
+                // instead.
                 if (IsValidNumericEntry(mySender))
                 {
                     if (tagName != mySender.Text)
@@ -244,17 +251,19 @@ namespace ResourceManagement.Views
                 }
                 else
                 {
-                    if (RedText)
+                    // A colour group's shared error clears only once all three of its entries
+                    // hold valid numbers.
+                    if (RedText && IsValidNumericEntry(InFacilityRedEntry) && IsValidNumericEntry(OutofFacilityRedEntry) && IsValidNumericEntry(HostingCensusRedEntry))
                     {
                         NonHospitalsVm.HasErrorForRed = false;
                         NonHospitalsVm.ErrorMessageForRed = null;
                     }
-                    else if (YellowText)
+                    else if (YellowText && IsValidNumericEntry(InFacilityyellowEntry) && IsValidNumericEntry(OutofFacilityyellowEntry) && IsValidNumericEntry(HostingCensusyellowEntry))
                     {
                         NonHospitalsVm.HasErrorForYellow = false;
                         NonHospitalsVm.ErrorMessageForYellow = null;
                     }
-                    else if (GreenText)
+                    else if (GreenText && IsValidNumericEntry(InFacilitygreenEntry) && IsValidNumericEntry(OutofFacilitygreenEntry) && IsValidNumericEntry(HostingCensusgreenEntry))
                     {
                         NonHospitalsVm.HasErrorForGreen = false;
                         NonHospitalsVm.ErrorMessageForGreen = null;
@@ -276,8 +285,8 @@ namespace ResourceManagement.Views
         }
 
         /// <summary>
-        /// True only for text int.TryParse accepts in the current culture: "-3" and " 7 " pass; "",
-        /// "1.5" and "2147483648" (above Int32.MaxValue) fail.
+        /// True only for a count of 0 or more that int.TryParse accepts in the current culture: " 7 "
+        /// passes; "", "-3", "1.5" and "2147483648" (above Int32.MaxValue) fail.
         /// </summary>
         private bool IsValidNumericEntry(MyEntry sender)
         {
@@ -291,7 +300,7 @@ namespace ResourceManagement.Views
                 {
                     int enteredNumber;
 
-                    result = int.TryParse(sender.Text, out enteredNumber);
+                    result = int.TryParse(sender.Text, out enteredNumber) && enteredNumber >= 0;
                 }
             }
 
