@@ -124,14 +124,16 @@ namespace ResourceManagement.ViewModels
         /// <summary>
         /// Recomputes the two totals from DashboardCensusStatuses. When the list is null or empty
         /// both keep their previous values rather than dropping to zero. For example, entries with
-        /// ComputedAvailableBedsSum 3 and 5 give AvailableBedsSum 8.
+        /// ComputedAvailableBedsSum 3 and 5 give AvailableBedsSum 8, and census 10 of capacity 20
+        /// with census 5 of 5 gives AvailableBedRatio 60, the ratio of the totals.
         /// </summary>
         public void RefreshValues()
         {
             if (DashboardCensusStatuses != null && DashboardCensusStatuses.Count > 0)
             {
                 // Sum over int throws OverflowException on overflow, since LINQ sums are checked.
-                AvailableBedRatio = DashboardCensusStatuses.Sum(t => t.ComputedAvailableBedRatio);
+                var totalCapacity = DashboardCensusStatuses.Sum(t => t.CensusData?.Sum(c => c.Capacity) ?? 0);
+                AvailableBedRatio = totalCapacity > 0 ? DashboardCensusStatuses.Sum(t => t.CensusData?.Sum(c => c.Census) ?? 0) * 100 / totalCapacity : 0;
                 AvailableBedsSum = DashboardCensusStatuses.Sum(t => t.ComputedAvailableBedsSum);
             }
         }

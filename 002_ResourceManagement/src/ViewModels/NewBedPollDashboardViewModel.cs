@@ -482,6 +482,8 @@ namespace ResourceManagement.ViewModels
 			}
 			catch (Exception)
 			{
+				IsBusy = false;
+				SetError(true, "An exception occured while loading data");
 			}
 		}
 
@@ -491,7 +493,7 @@ namespace ResourceManagement.ViewModels
 			SetError(false);
 			try
 			{
-				CensusDataForFacility = await LoadCensusDataForNonHospitalsAsync_old(regionViewId, facilityId).ConfigureAwait(false);
+				CensusDataForFacility = await LoadCensusDataForNonHospitalsAsync_old(regionViewId, facilityId);
 				NonHospitalsDisplayModelList = new TrulyObservableCollection<NonHospitalsDisplayModel>();
 				if (CensusDataForFacility != null && CensusDataForFacility.Any())
 				{
@@ -595,10 +597,10 @@ namespace ResourceManagement.ViewModels
 			HttpClient client = new HttpClient();
 			client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
 			var url = Constants.ServiceBaseUrl + Constants.GetBedPollCensusResourceUrl;
-			var resp = await client.PostAsync(url, content).ConfigureAwait(false);
+			var resp = await client.PostAsync(url, content);
 			if (resp != null && resp.IsSuccessStatusCode)
 			{
-				var result = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
+				var result = await resp.Content.ReadAsStringAsync();
 
 				var obj = JsonConvert.DeserializeObject<RespObjectForFacility>(result);
 
@@ -606,7 +608,7 @@ namespace ResourceManagement.ViewModels
 				{
 					foreach (var item in obj.Data.OrderBy(t => t.FacilityName))
 					{
-						foreach (var stateBedType in item.StateBedTypeData)
+						foreach (var stateBedType in item.StateBedTypeData.Where(t => t.CensusData != null && t.CensusData.Any()))
 						{
 							var cList = new CensusDataListForNonHospital
 							{
@@ -701,10 +703,10 @@ namespace ResourceManagement.ViewModels
 				var client = new HttpClient();
 				client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
 				var url = Constants.ServiceBaseUrl + Constants.GetRegionsForBedPollResourceUrl;
-				var resp = await client.PostAsync(url, content).ConfigureAwait(false);
+				var resp = await client.PostAsync(url, content);
 				if (resp.IsSuccessStatusCode)
 				{
-					var result = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
+					var result = await resp.Content.ReadAsStringAsync();
 					var list = JsonConvert.DeserializeObject<RegionResponsObject>(result);
 					if (list != null && list.Data.Count > 0 && list.AcknowledgeType == "Success")
 					{
@@ -727,13 +729,13 @@ namespace ResourceManagement.ViewModels
 
 						if (facilityTypeId == Constants.FacilityTypeIdHospital)
 						{
-							var data123 = await LoadCensusDataForHospitalsAsyncNew_old(list.Data[0].Key, facilityTypeId).ConfigureAwait(false);
+							var data123 = await LoadCensusDataForHospitalsAsyncNew_old(list.Data[0].Key, facilityTypeId);
 
 							CensusData = data123;
 						}
 						else
 						{
-							await LoadCensusDataForNonHospitals_old(list.Data[0].Key, facilityTypeId).ConfigureAwait(false);
+							await LoadCensusDataForNonHospitals_old(list.Data[0].Key, facilityTypeId);
 						}
 					}
 					else
@@ -773,10 +775,10 @@ namespace ResourceManagement.ViewModels
 				var client = new HttpClient();
 				client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
 				var url = Constants.ServiceBaseUrl + Constants.GetFacilityTypesForBedPollResourceUrl;
-				var resp = await client.PostAsync(url, content).ConfigureAwait(false);
+				var resp = await client.PostAsync(url, content);
 				if (resp.IsSuccessStatusCode)
 				{
-					var result = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
+					var result = await resp.Content.ReadAsStringAsync();
 
 					var list = JsonConvert.DeserializeObject<FacilityTypeResponseObject>(result);
 					if (list != null && list.AcknowledgeType == "Success" && list.Data.Count > 0)
@@ -819,7 +821,7 @@ namespace ResourceManagement.ViewModels
 						// The regions, and through them the census data, are loaded before the
 						// facility type is selected. Regions is assigned only after that whole
 						// chain finishes.
-						var regions = await GetRegionsAsync_old(defaultFacilityTypeId).ConfigureAwait(false);
+						var regions = await GetRegionsAsync_old(defaultFacilityTypeId);
 						Regions = regions;
 					
 						SelectedFacilityType = defaultFacilityType;
@@ -868,14 +870,14 @@ namespace ResourceManagement.ViewModels
 			HttpClient client = new HttpClient();
 			client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
 			var url = Constants.ServiceBaseUrl + Constants.GetBedPollCensusDashboardResourceUrl;
-			var resp = await client.PostAsync(url, content).ConfigureAwait(false);
+			var resp = await client.PostAsync(url, content);
 			if (resp != null && resp.IsSuccessStatusCode)
 			{
-				var result = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
+				var result = await resp.Content.ReadAsStringAsync();
 
 				var obj = JsonConvert.DeserializeObject<ServiceResponse<HospitalBedPollCensusModel>>(result);
 
-				if (obj.AcknowledgeType == "Success")
+				if (obj != null && obj.AcknowledgeType == "Success")
 				{
 					if (obj != null && obj.Data != null && obj.Data.BedPollFacilities != null && obj.Data.BedPollFacilities.Any())
 					{
@@ -932,8 +934,8 @@ namespace ResourceManagement.ViewModels
 									}
 
 								}
+								facDetails.Add(model);
 							}
-							facDetails.Add(model);
 						}
 
 						SetError(false);
@@ -1416,8 +1418,8 @@ namespace ResourceManagement.ViewModels
 						{
 							// The rows are flattened into one per facility per state bed type. The
 							// bed-level fields are copied from the first CensusData entry of that
-							// state bed type.
-							foreach (var stateBedType in item.StateBedTypeData)
+							// state bed type, so a state bed type without census rows gives no row.
+							foreach (var stateBedType in item.StateBedTypeData.Where(t => t.CensusData != null && t.CensusData.Any()))
 							{
 								var cList = new CensusDataListForNonHospital
 								{
@@ -1722,8 +1724,8 @@ namespace ResourceManagement.ViewModels
 									}
 
 								}
+								facDetails.Add(model);
 							}
-							facDetails.Add(model);
 						}
 					}
 					else

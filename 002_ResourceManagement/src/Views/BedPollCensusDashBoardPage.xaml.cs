@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using ResourceManagement.CustomControls;
 using ResourceManagement.Extensions;
 using ResourceManagement.Models;
@@ -43,6 +44,7 @@ namespace ResourceManagement.Views
         /// <summary>
         /// async void because it is an event handler. The try only covers the direct await; a
         /// failure inside the BeginInvokeOnMainThread lambda happens later and is not caught here.
+        /// A caught failure is shown as a toast, as the view model shows its load errors.
         /// </summary>
         public async void FacilityTypePicker_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -62,6 +64,7 @@ namespace ResourceManagement.Views
             }
             catch (Exception)
             {
+                UserDialogs.Instance.Toast("An exception occured while loading data");
             }
         }
 
@@ -117,6 +120,7 @@ namespace ResourceManagement.Views
             }
             catch (Exception)
             {
+                UserDialogs.Instance.Toast("An exception occured while loading data");
             }
         }
 
@@ -359,7 +363,7 @@ namespace ResourceManagement.Views
 
         private void UnSubscribeFromNonHospitalEdit()
         {
-            MessagingCenter.Unsubscribe<BedPollNonHospitalDetailPage>(this, "BedPollNonHospitalCensusEdit");
+            MessagingCenter.Unsubscribe<BedPollNonHospitalDetailPage, object>(this, "BedPollNonHospitalCensusEdit");
             MessagingCenter.Unsubscribe<NonHospitalCensusClosed>(this, "BedPollNonHospitalCensusClosed");
         }
 
