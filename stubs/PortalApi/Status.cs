@@ -8,7 +8,7 @@ namespace PortalApi;
 public sealed partial class PortalServer
 {
     // Ids the app gets are derived from the seed's: a status id is "<ServiceId>-<StatusId>" so that
-    // it belongs to one service only (the app matches edited tiles by status id alone). A service's
+    // it belongs to one service only. A service's
     // ServiceStatusId names its current status record, "SS-<ServiceId>-<Version>": each save makes
     // a new one, and a save sending an older one is refused, as the app sends no version.
 

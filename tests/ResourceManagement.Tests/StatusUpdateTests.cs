@@ -123,6 +123,53 @@ namespace ResourceManagement.Tests
 			Assert.Equal("1", (string)host.Server.Data["Facilities"][0]["Services"][0]["StatusId"]);
 		}
 
+		[Fact]
+		public async Task ASaveRefusedOrCutOffCanBeMadeAgain()
+		{
+			await using var host = await AppHost.StartAsync("alice");
+			var dashboard = await host.WaitForPage<StatusUpdateDashboardPage>();
+			await WaitForRows(host, dashboard, 3);
+			var editor = await Edit(host, dashboard, "Mercy General Hospital");
+			var entry = await host.OnMain(() => { TapService(editor, "ICU Beds Available"); return AppHost.Find<Entry>(editor); });
+			var save = await host.OnMain(() => AppHost.Find<Button>(editor, b => b.Text == "Save"));
+			await host.OnMain(() => { Leave(entry, "-1"); AppHost.Click(save); });
+			await host.WaitForLine("[error] Unable to save data. Please try again.");
+
+			// The connection is lost during the next save.
+			var url = Constants.ServiceBaseUrl;
+			await host.OnMain(() => { Constants.ServiceBaseUrl = "http://127.0.0.1:1/"; Leave(entry, "9"); AppHost.Click(save); });
+			await host.WaitForLine("[error] An exception occured while saving data. Please try again");
+			await host.OnMain(() => { Constants.ServiceBaseUrl = url; AppHost.Click(save); });
+
+			await host.WaitForPage<StatusUpdateDashboardPage>();
+			Assert.Equal("9", (string)host.Server.Data["Facilities"][0]["Services"][3]["Value"]);
+			Assert.DoesNotContain("[crash]", host.Printed);
+		}
+
+		[Fact]
+		public async Task TheReasonPickerOffersTheReasonsOfTheStatusBeingSet()
+		{
+			await using var host = await AppHost.StartAsync("alice");
+			var dashboard = await host.WaitForPage<StatusUpdateDashboardPage>();
+			await WaitForRows(host, dashboard, 3);
+			var editor = await Edit(host, dashboard, "Mercy General Hospital");
+			await host.OnMain(() =>
+			{
+				// Trauma Center is on Advisory for a staffing shortage.
+				TapService(editor, "Trauma Center");
+				Assert.Equal("Staffing shortage|Staffing shortage,Equipment failure", Reasons(editor, "Trauma Center"));
+				TapService(editor, "Emergency Department");
+				TapStatus(editor, "Emergency Department", "Closed");
+				TapService(editor, "Trauma Center");
+				TapStatus(editor, "Trauma Center", "Closed");
+				Assert.Equal("|No beds available,Internal disaster", Reasons(editor, "Trauma Center"));
+				// Expanded again, it offers its saved status's reasons; one of them is picked.
+				TapService(editor, "Trauma Center");
+				TapService(editor, "Trauma Center");
+				AppHost.Find<Picker>(Content(editor, "Trauma Center")).SelectedIndex = 1;
+			});
+		}
+
 		/// <summary>Taps the facility's edit icon and waits for the edit page's services.</summary>
 		static async Task<NewStatusUpdateAccordion> Edit(AppHost host, StatusUpdateDashboardPage dashboard, string facility, bool loads = true)
 		{
@@ -138,6 +185,24 @@ namespace ResourceManagement.Tests
 		{
 			var list = editor.FindByName<ListView>("ListViewAccordion");
 			list.NotifyRowTapped(list.ItemsSource.Cast<AccordionDataSource>().ToList().FindIndex(a => a.PrimaryText == service), null);
+		}
+
+		/// <summary>What the service's expanded content shows.</summary>
+		static View Content(NewStatusUpdateAccordion editor, string service) =>
+			editor.FindByName<ListView>("ListViewAccordion").ItemsSource.Cast<AccordionDataSource>().Single(a => a.PrimaryText == service).Content;
+
+		/// <summary>A tap on one of the service's status tiles.</summary>
+		static void TapStatus(NewStatusUpdateAccordion editor, string service, string status)
+		{
+			var tiles = AppHost.Find<RadListView>(Content(editor, service));
+			tiles.TapItem(tiles.ItemsSource.Cast<Models.VwDBViewServiceStatusLite>().Single(s => s.StatusName == status));
+		}
+
+		/// <summary>The reason picked, then the reasons offered, of the service.</summary>
+		static string Reasons(NewStatusUpdateAccordion editor, string service)
+		{
+			var picker = AppHost.Find<Picker>(Content(editor, service));
+			return picker.SelectedItem + "|" + string.Join(",", picker.ItemsSource.Cast<string>());
 		}
 
 		/// <summary>Types the text into the entry and leaves it, as its renderer reports focus.</summary>

@@ -319,11 +319,10 @@ namespace ResourceManagement.Views
 		    {
 		        _reasonsPickerItemSource = new ObservableCollection<string>();
 
-		        // Any edited entry with the tapped status's name contributes its reasons,
-		        // including entries of other services that share that name.
+		        // Only this service's edited entry, the tapped status, contributes its reasons.
 		        foreach (var edited in EditedDbViewServiceStatusLites)
 		        {
-		            if (edited.StatusName == innerListselectedItem.StatusName)
+		            if (edited.StatusName == innerListselectedItem.StatusName && edited.ServiceId == SelectedServiceId)
 		            {
                         // Same sum as when the content is built, for example 0 + 50 + 50 = 100
                         // with the reason row shown.
@@ -727,11 +726,11 @@ namespace ResourceManagement.Views
 				
 				if (AccordianInnerListdata.Any(t => t.HasReasonsConfigured && t.IsStatusChecked))
 				{
-					// The picker lists the reasons of every status in the service, not just the
-					// checked one, so each status needs a non-null reason list here.
+					// The picker lists the reasons of the checked status, the one the saved reason
+					// is looked up in.
 					_reasonsPickerItemSource = new ObservableCollection<string>();
 
-					 foreach (var innerDtls in AccordianInnerListdata) {
+					 foreach (var innerDtls in AccordianInnerListdata.Where(t => t.HasReasonsConfigured && t.IsStatusChecked)) {
 						foreach(var item in innerDtls.VwDBViewServiceStatusReasonLites){
 							_reasonsPickerItemSource.Add(item.ReasonName);
 						}
@@ -844,7 +843,8 @@ namespace ResourceManagement.Views
 		/// Maps the picked reason name back to its ReasonId and stores it on this service's edited
 		/// status, where BuildServiceRequestList reads it. Reason names must be unique within a
 		/// status because the first name match wins. If no status was picked for the service on
-		/// this page, nothing is stored.
+		/// this page, nothing is stored. A service expanded again offers its saved status's
+		/// reasons; one that is not a reason of the edited status stores no reason.
 		/// </summary>
 		private void Reasonspicker_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -861,7 +861,7 @@ namespace ResourceManagement.Views
 			{
 				var selectedReasonId = EditedDbViewServiceStatusLites
 					.FirstOrDefault(t => t.ServiceId == SelectedServiceId)
-					.VwDBViewServiceStatusReasonLites.FirstOrDefault(x => x.ReasonName == Reasonspicker.SelectedItem as string).ReasonId;
+					.VwDBViewServiceStatusReasonLites?.FirstOrDefault(x => x.ReasonName == Reasonspicker.SelectedItem as string)?.ReasonId;
 
 				EditedDbViewServiceStatusLites
 					.FirstOrDefault(t => t.ServiceId == SelectedServiceId).ReasonId = selectedReasonId;
@@ -1205,7 +1205,16 @@ namespace ResourceManagement.Views
 
             using (var dlgloading = UserDialogs.Instance.Loading(loadingmsg, null, null, true, Constants.DefaultMaskType))
             {
-                result = await UpdateStatusAsync().ConfigureAwait(false);
+                try
+                {
+                    result = await UpdateStatusAsync().ConfigureAwait(false);
+                }
+                catch (Exception)
+                {
+                    // A lost connection or an unreadable reply faults the task that
+                    // UpdateStatusAsync returned.
+                    result = Tuple.Create("An exception occured while saving data. Please try again", false);
+                }
             }
 
             if (result != null)
@@ -1234,12 +1243,12 @@ namespace ResourceManagement.Views
         }
 
         /// <summary>
-        /// Turns the edits collected on this page into update requests. Entries are appended to
-        /// _serviceRequestlist and the list is not cleared here, so every call adds to whatever
-        /// earlier calls left in it.
+        /// Turns the edits collected on this page into update requests. _serviceRequestlist is
+        /// cleared first, so a save made again after a failed one sends each edit once.
         /// </summary>
         private void BuildServiceRequestList()
         {
+            _serviceRequestlist.Clear();
             UpdateEditServiceRequest updteNeditServiceReq = new UpdateEditServiceRequest();
             _requiredData = new VwDBServiceStatusLite();
 
@@ -1251,10 +1260,9 @@ namespace ResourceManagement.Views
                     {
                         foreach (var selItem in EditedDbViewServiceStatusLites)
                         {
-                            // Multi-type services match on StatusId alone. This relies on a status
-                            // id belonging to one service only, because a shared id would add a
-                            // request for each service that lists it.
-                            if (statusItem.StatusId == selItem.StatusId)
+                            // A status id may be shared by several services, so the pick must also
+                            // carry this service's id, stamped on it when it was tapped.
+                            if (statusItem.StatusId == selItem.StatusId && selItem.ServiceId == serviceStat.ServiceId)
                             {
                                 _requiredData = serviceStat;
                                 updteNeditServiceReq = new UpdateEditServiceRequest
