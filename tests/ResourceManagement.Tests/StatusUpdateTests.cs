@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using ResourceManagement.CustomControls;
 using ResourceManagement.Views;
 using Telerik.XamarinForms.DataControls;
@@ -168,6 +169,43 @@ namespace ResourceManagement.Tests
 				TapService(editor, "Trauma Center");
 				AppHost.Find<Picker>(Content(editor, "Trauma Center")).SelectedIndex = 1;
 			});
+		}
+
+		[Fact]
+		public async Task DashboardLoadsThatFailAreReportedAndAFacilityTypeWithoutRegionsListsNone()
+		{
+			// Two facility types, and ICU has no regions.
+			await using var host = await AppHost.StartAsync("alice", data =>
+			{
+				data["SubForms"].Last.Remove();
+				data["SubForms"][1]["ViewIds"] = new JArray();
+			});
+			var dashboard = await host.WaitForPage<StatusUpdateDashboardPage>();
+			await WaitForRows(host, dashboard, 3);
+			var types = dashboard.FindByName<Picker>("FacilityTypePicker");
+			var regions = dashboard.FindByName<Picker>("RegionPicker");
+			const string failed = "[toast] An exception occured while loading data";
+
+			// The connection is lost while another region, then another facility type loads.
+			var url = Constants.ServiceBaseUrl;
+			await host.OnMain(() => { Constants.ServiceBaseUrl = "http://127.0.0.1:1/"; regions.SelectedIndex = 1; });
+			await host.WaitFor(() => host.Printed.Split(failed).Length == 2, "the failed region load reported");
+			await host.OnMain(() => types.SelectedIndex = 1);
+			await host.WaitFor(() => host.Printed.Split(failed).Length == 3, "the failed facility type load reported");
+
+			await host.OnMain(() => { Constants.ServiceBaseUrl = url; types.SelectedIndex = 0; });
+			await host.WaitFor(() => (string)regions.SelectedItem == "Metro Hospitals", "ED's first region");
+			await host.OnMain(() => types.SelectedIndex = 1);
+			await host.WaitFor(() => regions.Items.Count == 0, "no regions for ICU");
+			Assert.DoesNotContain("[crash]", host.Printed);
+		}
+
+		[Fact]
+		public async Task ARepeatedFacilityTypeIsReported()
+		{
+			await using var host = await AppHost.StartAsync("alice", data => ((JArray)data["SubForms"]).Add(data["SubForms"][0].DeepClone()));
+			await host.WaitForPage<StatusUpdateDashboardPage>();
+			await host.WaitForLine("[toast] An exception occured while loading data");
 		}
 
 		/// <summary>Taps the facility's edit icon and waits for the edit page's services.</summary>

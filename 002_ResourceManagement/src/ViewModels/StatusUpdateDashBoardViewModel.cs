@@ -1,3 +1,4 @@
+using Acr.UserDialogs;
 using Newtonsoft.Json;
 using ResourceManagement.Models;
 using System;
@@ -190,7 +191,7 @@ namespace ResourceManagement.ViewModels
         public StatusUpdateDashBoardViewModel()
         {
             // GetSubForms is async void and is not awaited, so the constructor returns before any
-            // data arrives and exceptions thrown after its catch block are unobserved.
+            // data arrives.
             IsInitialLoad = true;
             IsBusy = true;
             ActivityDescription = "Loading...";
@@ -204,8 +205,6 @@ namespace ResourceManagement.ViewModels
         public async Task RunSomeTask1(String RegionViewId, String SubformId)
         {
      
-            // Any failure is swallowed, so on error IsBusy stays true and the loading indicator
-            // never clears.
             try
             {
                 var result = await GetRegionsAsync(SubformId);
@@ -219,6 +218,8 @@ namespace ResourceManagement.ViewModels
             }
             catch (Exception)
             {
+                IsBusy = false;
+                UserDialogs.Instance.Toast("An exception occured while loading data", null);
             }
         }
 
@@ -233,6 +234,8 @@ namespace ResourceManagement.ViewModels
             }
             catch (Exception)
             {
+                IsBusy = false;
+                UserDialogs.Instance.Toast("An exception occured while loading data", null);
             }
         }
 
@@ -242,14 +245,14 @@ namespace ResourceManagement.ViewModels
             {
                 var result = await GetRegionsAsync(subformId);
                 Regions = result;
-                // Regions[0] throws if the list is empty; the catch below swallows it and IsBusy
-                // stays true.
-                SelectedRegion = Regions[0];
+                SelectedRegion = Regions.FirstOrDefault();
                 IsBusy = false;
                 ActivityDescription = "Done";
             }
             catch (Exception)
             {
+                IsBusy = false;
+                UserDialogs.Instance.Toast("An exception occured while loading data", null);
             }
         }
 
@@ -419,8 +422,8 @@ namespace ResourceManagement.ViewModels
                         {
                             regions.Add(regionobject.ViewName);
                             // A repeated ViewName makes Add throw, which the surrounding catch
-                            // swallows, so the status data load is skipped and regions stays
-                            // partly filled.
+                            // reports; the status data load is skipped and regions stays partly
+                            // filled.
                             RegionsDictionary.Add(regionobject.ViewName, regionobject.ViewId);
                         }
 
@@ -431,16 +434,17 @@ namespace ResourceManagement.ViewModels
                     }
                     catch (Exception)
                     {
-
+                        IsBusy = false;
+                        UserDialogs.Instance.Toast("An exception occured while loading data", null);
                     }
                 }
             }
             // Runs even when the request failed or was not acknowledged; regions is then empty and
-            // indexing it throws ArgumentOutOfRangeException to the caller.
-            SelectedRegion = regions[0];
+            // no region is selected.
+            SelectedRegion = regions.FirstOrDefault();
             // RegionViewId and the initial view id follow the first region name, matching the view
             // whose statuses were loaded above.
-            RegionsDictionary.TryGetValue(regions[0], out RegionViewId);
+            RegionsDictionary.TryGetValue(SelectedRegion ?? string.Empty, out RegionViewId);
             intialviewid = RegionViewId;
             return regions;
         }
@@ -462,13 +466,11 @@ namespace ResourceManagement.ViewModels
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + App.Token);
 
                 var serviceUrl = Constants.ServiceBaseUrl + Constants.SubFormsResourceUrl;
-                // ConfigureAwait(false) means the rest of this method, including the property
-                // setters that raise change notifications, may run off the UI thread.
-                var response = await client.PostAsync(serviceUrl, content).ConfigureAwait(false);
+                var response = await client.PostAsync(serviceUrl, content);
 
                 if (response.IsSuccessStatusCode)
                 {
-                    var serverResponse = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var serverResponse = await response.Content.ReadAsStringAsync();
                     var resultToReturn = serverResponse;
                     var list = JsonConvert.DeserializeObject<TypeResponseObject>(resultToReturn);
                     if (list.AcknowledgeType == "Success")
@@ -480,8 +482,7 @@ namespace ResourceManagement.ViewModels
                             {
                                 facilityTypes.Add(c.SubFormName);
                                 // Dictionary.Add throws on a repeated SubFormName; the catch below
-                                // then swallows it, leaving the types and dictionary partly
-                                // filled.
+                                // then reports it, leaving the types and dictionary partly filled.
                                 FacilityTypeDictionary.Add(c.SubFormName, c.SubFormId);
                             }
                             FacilityTypes = facilityTypes;
@@ -508,15 +509,14 @@ namespace ResourceManagement.ViewModels
             }
             catch (Exception)
             {
-                
+                IsBusy = false;
+                UserDialogs.Instance.Toast("An exception occured while loading data", null);
             }
 
-            if (facilityTypes != null)
+            if (SelectedSubForm != null)
             {
-                // Index 2 assumes at least three facility types were returned; with fewer, the
-                // ArgumentOutOfRangeException escapes this async void method. The id chosen here
-                // need not match the subform selected above.
-                FacilityTypeDictionary.TryGetValue(facilityTypes[2], out intialsubformid);
+                // The id of the subform selected above.
+                FacilityTypeDictionary.TryGetValue(SelectedSubForm, out intialsubformid);
                 SubformId = intialsubformid;
             }
         }

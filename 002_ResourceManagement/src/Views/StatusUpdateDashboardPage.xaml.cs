@@ -37,7 +37,7 @@ namespace ResourceManagement.Views
 		}
 
 		/// <summary>
-		/// The view model may change off the main thread, so what it chose and loaded is shown there.
+		/// What the view model chose and loaded is shown on the main thread, after the work that changed it.
 		/// </summary>
 		private void StatusVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
