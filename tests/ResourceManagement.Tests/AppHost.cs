@@ -93,6 +93,10 @@ namespace ResourceManagement.Tests
 			throw new TimeoutException("Waited in vain for " + what + ". Printed:\n" + Printed);
 		}
 
+		/// <summary>Points the app at a port where nothing listens, as when the server cannot be reached, or back at the server.</summary>
+		public Task Unreachable(bool unreachable) =>
+			OnMain(() => ResourceManagement.Constants.ServiceBaseUrl = unreachable ? "http://127.0.0.1:1/m-PortalApi/api/" : Server.BaseUrl);
+
 		public Task WaitForLine(string line) => WaitFor(() => Printed.Contains(line), "\"" + line + "\"");
 
 		/// <summary>The page a person sees: the top of the navigation stack of the main page or of its Detail.</summary>

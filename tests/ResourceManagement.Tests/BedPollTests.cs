@@ -148,11 +148,11 @@ namespace ResourceManagement.Tests
 			// as failed, and No keeps the page with its edit.
 			const string failed = "[confirm] Error: An error occured while saving data. Do you want to reload the data and try again? [Yes/No]";
 			await host.OnMain(() => Entries(grid)[1].Text = "4");
-			await Unreachable(host, true);
+			await host.Unreachable(true);
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(edit, b => b.Text == "Save")));
 			await host.WaitForLine(failed);
 			Assert.True(UserDialogs.AnswerConfirm(false));
-			await Unreachable(host, false);
+			await host.Unreachable(false);
 			lock (host.Server.Data)
 				host.Server.Data["Users"].First(u => (string)u["UserName"] == "bill")["UserName"] = "former bill";
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(edit, b => b.Text == "Save")));
@@ -184,11 +184,11 @@ namespace ResourceManagement.Tests
 			await host.OnMain(() => { detail.FindByName<MyEntry>("InFacilityRedEntry").Text = "7"; detail.FindByName<MyEntry>("StaffCountEntry").Text = "30"; });
 			Assert.Contains("Red 7 1 0 8 Yellow", await host.OnMain(() => Shown(detail)));
 			// A save while the server cannot be reached is reported, and the page stays.
-			await Unreachable(host, true);
+			await host.Unreachable(true);
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(detail, b => b.Text == "Save")));
 			await host.WaitForLine("[toast] An error occured while saving data.");
 			Assert.Same(detail, await host.OnMain(() => AppHost.Visible));
-			await Unreachable(host, false);
+			await host.Unreachable(false);
 			await host.OnMain(() => AppHost.Click(AppHost.Find<Button>(detail, b => b.Text == "Save")));
 
 			await host.WaitForPage<BedPollCensusDashBoardPage>();
@@ -218,10 +218,6 @@ namespace ResourceManagement.Tests
 			await Task.Delay(500);
 			Assert.Single(host.Printed.Substring(before).Split('\n'), l => l == "[loading] Loading Census Data");
 		}
-
-		/// <summary>Points the app at a port where nothing listens, as when the server cannot be reached, or back at the server.</summary>
-		static Task Unreachable(AppHost host, bool unreachable) =>
-			host.OnMain(() => ResourceManagement.Constants.ServiceBaseUrl = unreachable ? "http://127.0.0.1:1/m-PortalApi/api/" : host.Server.BaseUrl);
 
 		static Picker Picker(Page page, string name) => name == null
 			? AppHost.Find<Picker>(page, p => p.Title == "Resource Type")

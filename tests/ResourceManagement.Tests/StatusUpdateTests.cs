@@ -137,10 +137,11 @@ namespace ResourceManagement.Tests
 			await host.WaitForLine("[error] Unable to save data. Please try again.");
 
 			// The connection is lost during the next save.
-			var url = Constants.ServiceBaseUrl;
-			await host.OnMain(() => { Constants.ServiceBaseUrl = "http://127.0.0.1:1/"; Leave(entry, "9"); AppHost.Click(save); });
+			await host.Unreachable(true);
+			await host.OnMain(() => { Leave(entry, "9"); AppHost.Click(save); });
 			await host.WaitForLine("[error] An exception occured while saving data. Please try again");
-			await host.OnMain(() => { Constants.ServiceBaseUrl = url; AppHost.Click(save); });
+			await host.Unreachable(false);
+			await host.OnMain(() => AppHost.Click(save));
 
 			await host.WaitForPage<StatusUpdateDashboardPage>();
 			Assert.Equal("9", (string)host.Server.Data["Facilities"][0]["Services"][3]["Value"]);
@@ -187,13 +188,14 @@ namespace ResourceManagement.Tests
 			const string failed = "[toast] An exception occured while loading data";
 
 			// The connection is lost while another region, then another facility type loads.
-			var url = Constants.ServiceBaseUrl;
-			await host.OnMain(() => { Constants.ServiceBaseUrl = "http://127.0.0.1:1/"; regions.SelectedIndex = 1; });
+			await host.Unreachable(true);
+			await host.OnMain(() => regions.SelectedIndex = 1);
 			await host.WaitFor(() => host.Printed.Split(failed).Length == 2, "the failed region load reported");
 			await host.OnMain(() => types.SelectedIndex = 1);
 			await host.WaitFor(() => host.Printed.Split(failed).Length == 3, "the failed facility type load reported");
 
-			await host.OnMain(() => { Constants.ServiceBaseUrl = url; types.SelectedIndex = 0; });
+			await host.Unreachable(false);
+			await host.OnMain(() => types.SelectedIndex = 0);
 			await host.WaitFor(() => (string)regions.SelectedItem == "Metro Hospitals", "ED's first region");
 			await host.OnMain(() => types.SelectedIndex = 1);
 			await host.WaitFor(() => regions.Items.Count == 0, "no regions for ICU");
