@@ -30,7 +30,7 @@ namespace ResourceManagement.Droid
 			// API 21 added the async RemoveAllCookies with a callback; older devices only have the
 			// synchronous RemoveAllCookie. Clearing cookies drops the browser session kept from
 			// sign-in.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 			{
 				CookieManager.Instance.RemoveAllCookies(null);
 			}

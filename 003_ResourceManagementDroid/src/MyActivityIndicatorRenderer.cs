@@ -12,7 +12,7 @@ namespace ResourceManagement.Droid
         private void UpdateColor()
         {
             // The tint is only applied on API 21 and below. Nothing shown here calls this method.
-            if ((int)Build.VERSION.SdkInt > 21)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
                 return;
             var color = default(Xamarin.Forms.Color);
             color = Element.Color;
