@@ -14,8 +14,7 @@ namespace ResourceManagement.Droid
             // The tint is only applied on API 21 and below. Nothing shown here calls this method.
             if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
                 return;
-            var color = default(Xamarin.Forms.Color);
-            color = Element.Color;
+            var color = Element.Color;
 
             // SrcIn keeps the spinner's shape and replaces its pixels with the element colour.
             Control.IndeterminateDrawable.SetColorFilter(color.ToAndroid(), PorterDuff.Mode.SrcIn);

@@ -44,7 +44,7 @@ namespace ResourceManagement.Droid
 				if (Control.Text.Length == 0)
 				{
 					Control.SetBackgroundResource(Resource.Drawable.entryValidation);
-					Control.SetError(ValidateEntry.ErrorMessage, (Drawable)null);
+					Control.SetError(ValidateEntry.ErrorMessage, null);
 				}
 				else
 				{
