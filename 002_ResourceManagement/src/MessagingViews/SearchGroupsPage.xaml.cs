@@ -31,8 +31,8 @@ namespace ResourceManagement.MessagingViews
             SearchGroupsVm = new SearchGroupsViewModel(null, SelectedDataitems);
 
             BindingContext = SearchGroupsVm;
-            SearchFor.TextChanged += (sender, e) => FilterLocations(SearchFor.Text);
-            SearchFor.SearchButtonPressed += (sender, e) => FilterLocations(SearchFor.Text);
+            SearchFor.TextChanged += (sender, e) => FilterGroups(SearchFor.Text);
+            SearchFor.SearchButtonPressed += (sender, e) => FilterGroups(SearchFor.Text);
 
             // Controls must be touched on the main thread. The check avoids a needless hop when
             // the code is already on it.
@@ -93,7 +93,7 @@ namespace ResourceManagement.MessagingViews
             imageRemove.IsVisible = false;
         }
 
-        public async void FilterLocations(string filter)
+        public async void FilterGroups(string filter)
         {
             await SearchGroupsVm.GetGroupsAsync(filter);
 

@@ -38,8 +38,8 @@ namespace ResourceManagement.MessagingViews
             BindingContext = SearchMembersVm;
 
             // These handlers are attached again each time the page appears.
-            SearchFor.TextChanged += (sender, e) => { FilterLocations(SearchFor.Text); };
-            SearchFor.SearchButtonPressed += (sender, e) => { FilterLocations(SearchFor.Text); };
+            SearchFor.TextChanged += (sender, e) => { FilterMembers(SearchFor.Text); };
+            SearchFor.SearchButtonPressed += (sender, e) => { FilterMembers(SearchFor.Text); };
 
             // InitLoad sets control properties, so it must run on the main thread.
             // ThreadHelper.Initialize has to run before this check is meaningful.
@@ -90,7 +90,7 @@ namespace ResourceManagement.MessagingViews
         /// Runs on every text change and search press. Being async void, any exception from
         /// GetMembersAsync cannot be caught by the caller.
         /// </summary>
-        public async void FilterLocations(string filter)
+        public async void FilterMembers(string filter)
         {
             await SearchMembersVm.GetMembersAsync(filter);
             // now set the data

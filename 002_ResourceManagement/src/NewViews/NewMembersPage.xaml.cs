@@ -26,8 +26,8 @@ namespace ResourceManagement.NewViews
             SearchMembersList = new TrulyObservableCollection<SearchMembersDatum>();
             AvailableMembers.ItemsSource = SearchMembersList;
             SelectedMemberslistView.ItemsSource = SelectedDataitems;
-            SearchFor.TextChanged += (sender, e) => FilterLocations(SearchFor.Text);
-            SearchFor.SearchButtonPressed += (sender, e) => FilterLocations(SearchFor.Text);
+            SearchFor.TextChanged += (sender, e) => FilterMembers(SearchFor.Text);
+            SearchFor.SearchButtonPressed += (sender, e) => FilterMembers(SearchFor.Text);
 
 
             // Background taps do not dismiss the popup; it closes only through Done or the close
@@ -42,7 +42,7 @@ namespace ResourceManagement.NewViews
             gesture.IsVisible = false;
         }
 
-        public async void FilterLocations(string filter)
+        public async void FilterMembers(string filter)
         {
             await SearchMembersVm.GetMembersAsync(filter);
             // Each search result is shown sorted by first name, in the list that ticks and removals change.

@@ -119,7 +119,7 @@ namespace ResourceManagement.ViewModels
             RefreshListCommand = new Xamarin.Forms.Command(RefreshList);            
         }
 
-        private async Task GetMembersmet()
+        private async Task GetNotificationMessagesInBackgroundAsync()
         {
             await Task.Run(() =>
             {

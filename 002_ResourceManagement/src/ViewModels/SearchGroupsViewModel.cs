@@ -125,24 +125,24 @@ namespace ResourceManagement.ViewModels
         /// On the main thread the search is awaited. Otherwise it is posted to the main thread, and
         /// the returned task does not wait for it to finish.
         /// </summary>
-        public async Task SetInitLoad(string token = "welbeza")
+        public async Task SetInitLoad(string searchKey = "welbeza")
         {
             if (ThreadHelper.IsOnMainThread)
             {
-                await SetInitLoadAsync(token).ConfigureAwait(false);
+                await SetInitLoadAsync(searchKey).ConfigureAwait(false);
             }
             else
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await SetInitLoadAsync(token).ConfigureAwait(false);
+                    await SetInitLoadAsync(searchKey).ConfigureAwait(false);
                 });
             }
         }
 
-        private async Task SetInitLoadAsync(string token)
+        private async Task SetInitLoadAsync(string searchKey)
         {
-            await GetGroupsAsync(token).ConfigureAwait(false);
+            await GetGroupsAsync(searchKey).ConfigureAwait(false);
         }
 
         /// <summary>

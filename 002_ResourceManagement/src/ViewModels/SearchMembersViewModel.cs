@@ -135,24 +135,24 @@ namespace ResourceManagement.ViewModels
         /// On the main thread the search is awaited. Otherwise it is posted to the main thread, and
         /// the returned task does not wait for it to finish.
         /// </summary>
-        public async Task SetInitLoad(string token = "Jordan")
+        public async Task SetInitLoad(string searchKey = "Jordan")
         {
             if (ThreadHelper.IsOnMainThread)
             {
-                await SetInitLoadAsync(token).ConfigureAwait(false);
+                await SetInitLoadAsync(searchKey).ConfigureAwait(false);
             }
             else
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await SetInitLoadAsync(token).ConfigureAwait(false);
+                    await SetInitLoadAsync(searchKey).ConfigureAwait(false);
                 });
             }
         }
 
-        private async Task SetInitLoadAsync(string token)
+        private async Task SetInitLoadAsync(string searchKey)
         {
-            await GetMembersAsync(token).ConfigureAwait(false);
+            await GetMembersAsync(searchKey).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -202,7 +202,7 @@ namespace ResourceManagement.ViewModels
         /// Regions are loaded first, which already loads the first region's statuses; the second
         /// call then loads the given view.
         /// </summary>
-        public async Task RunSomeTask1(String RegionViewId, String SubformId)
+        public async Task LoadRegionsAndStatusesAsync(String RegionViewId, String SubformId)
         {
      
             try
@@ -223,7 +223,7 @@ namespace ResourceManagement.ViewModels
             }
         }
 
-        public async Task RunSomeTask2(String RegionViewId)
+        public async Task LoadRegionStatusesAsync(String RegionViewId)
         {
             try
             {

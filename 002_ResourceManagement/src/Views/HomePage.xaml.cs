@@ -44,12 +44,12 @@ namespace ResourceManagement.Views
         /// <summary>
         /// Shows a fixed alert only; no navigation or other state change happens.
         /// </summary>
-        public void OnError1IconTapped(object sender, EventArgs e)
+        public void OnMessagingErrorIconTapped(object sender, EventArgs e)
         {
             this.DisplayAlert("Alert", "Messaging Error", "Ok");
         }
 
-        public void OnError2IconTapped(object sender, EventArgs e)
+        public void OnBedPollErrorIconTapped(object sender, EventArgs e)
         {
             this.DisplayAlert("Alert", "BedPollCensu Error", "Ok");
         }

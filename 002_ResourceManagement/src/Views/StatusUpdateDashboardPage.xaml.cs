@@ -131,7 +131,7 @@ namespace ResourceManagement.Views
 			{
 				StatusVm.SelectedRegion = region;
 				StatusVm.RegionViewId = StatusVm.RegionsDictionary[region];
-				await StatusVm.RunSomeTask2(StatusVm.RegionViewId);
+				await StatusVm.LoadRegionStatusesAsync(StatusVm.RegionViewId);
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace ResourceManagement.Views
 			// A saved edit sends the view id it was made in; the list reloads from it.
 			MessagingCenter.Subscribe<NewStatusUpdateAccordion, string>(this, "StatusUpdateEdit", async (sender, viewId) =>
 			{
-				await StatusVm.RunSomeTask2(viewId);
+				await StatusVm.LoadRegionStatusesAsync(viewId);
 			});
 		}
 
