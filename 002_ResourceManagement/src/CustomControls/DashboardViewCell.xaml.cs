@@ -146,7 +146,7 @@ namespace ResourceManagement.CustomControls
 						// Items are matched by PrimaryText, so names must be unique; with
 						// duplicates only the first match is toggled.
 						var selected = itemSource.FirstOrDefault (t => t.PrimaryText == selectedFacilityLabel.Text).IsSelected;
-						var viewCell = itemSource.FirstOrDefault(t => t.PrimaryText == selectedFacilityLabel.Text);
+						var row = itemSource.FirstOrDefault(t => t.PrimaryText == selectedFacilityLabel.Text);
 						if (selectedFacilityLabel != null)
 						{
 							// Tapping an open cell collapses it; tapping a closed one opens it,
@@ -154,12 +154,12 @@ namespace ResourceManagement.CustomControls
 							if(selected)
 							{
 								this.ToggleExpandCollapge(itemSource, selectedFacilityLabel.Text, false);
-								viewCell.EditImage = "expand_n.png";
+								row.EditImage = "expand_n.png";
 							}
 							else
 							{
 								this.ToggleExpandCollapge(itemSource, selectedFacilityLabel.Text, true);
-								listView.ScrollTo (viewCell, ScrollToPosition.Start, true);
+								listView.ScrollTo (row, ScrollToPosition.Start, true);
 							}
 						}
 					}

@@ -217,7 +217,7 @@ namespace ResourceManagement.ViewModels
         {
             try
             {
-                var response = new GetNotificationByIdReqObj
+                var request = new GetNotificationByIdReqObj
                 {
                     ClientTag = Constants.ClientTag,
                     Data = new Data2
@@ -225,7 +225,7 @@ namespace ResourceManagement.ViewModels
                         NotificationId = id
                     }
                 };
-                var content = new StringContent(JsonConvert.SerializeObject(response));
+                var content = new StringContent(JsonConvert.SerializeObject(request));
                 content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
                 HttpClient _client = new HttpClient();

@@ -75,28 +75,28 @@ namespace ResourceManagement.Views
         /// </summary>
         async Task OnFacilityTypeSelectionChanged(object sender, EventArgs e)
         {
-            int index = -1;
+            int facilityTypeId = -1;
             if (FacilityTypePicker != null && FacilityTypePicker.SelectedIndex >= 0 && BedPollVm != null && BedPollVm.FacilityTypeDictionary != null && BedPollVm.FacilityTypeDictionary.Any())
             {
                 // Throws if the picker text is not a key in FacilityTypeDictionary, so the picker
                 // items and the dictionary keys must stay in step.
-                index =
+                facilityTypeId =
                     BedPollVm.FacilityTypeDictionary[
                         FacilityTypePicker.Items[FacilityTypePicker.SelectedIndex]];
             }
             else if (BedPollVm != null && BedPollVm.SelectedFacilityTypeId >= 0)
             {
-                index = BedPollVm.SelectedFacilityTypeId;
+                facilityTypeId = BedPollVm.SelectedFacilityTypeId;
             }
-            if (index > 0)
+            if (facilityTypeId > 0)
             {
-                if (index == 2)
+                if (facilityTypeId == 2)
                 {
                     await BedPollVm.NewGetSubFormsAsync().ConfigureAwait(false);
                 }
                 else
                 {
-                    await BedPollVm.NewGetRegionsAsync(index).ConfigureAwait(false);
+                    await BedPollVm.NewGetRegionsAsync(facilityTypeId).ConfigureAwait(false);
                 }
                  
             }
@@ -286,8 +286,8 @@ namespace ResourceManagement.Views
                     // Children indexes 5 and 4 depend on the order of elements in the row
                     // template: 5 is the expanded view and 4 is the collapsed one. Reordering the
                     // XAML breaks this.
-                    var v1 = grid.Children[5];
-                    var v2 = grid.Children[4];
+                    var expandedView = grid.Children[5];
+                    var collapsedView = grid.Children[4];
                     if (item.IsTap == false)
                     {
                         foreach (var other in BedPollVm.NonHospitalsDisplayModelList)
@@ -298,9 +298,9 @@ namespace ResourceManagement.Views
                                 other.source = "expand_n.png";
                             }
                         }
-                        v1.IsVisible = true;
+                        expandedView.IsVisible = true;
                         item.source = "expand_f.png";
-                        v2.IsVisible = false;
+                        collapsedView.IsVisible = false;
                         item.IsTap = true;
                         // Needed so the ListView re-measures the row after the visibility change;
                         // without it, the row keeps its old height.
@@ -309,9 +309,9 @@ namespace ResourceManagement.Views
                     }
                     else
                     {
-                        v1.IsVisible = false;
+                        expandedView.IsVisible = false;
                         item.source = "expand_n.png";
-                        v2.IsVisible = true;
+                        collapsedView.IsVisible = true;
                         item.IsTap = false;
                         cell.ForceUpdateSize();
                     }

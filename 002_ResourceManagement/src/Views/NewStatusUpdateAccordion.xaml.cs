@@ -387,9 +387,9 @@ namespace ResourceManagement.Views
 
                 if (response.IsSuccessStatusCode)
                 {
-                    var continuation = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var serverResponse = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-                    var contents = JsonConvert.DeserializeObject<ServiceStatusRespObject>(continuation);
+                    var contents = JsonConvert.DeserializeObject<ServiceStatusRespObject>(serverResponse);
 
                     // AcknowledgeType is compared case-sensitively with "Success".
                     if (contents.AcknowledgeType == "Success")
@@ -550,9 +550,9 @@ namespace ResourceManagement.Views
                 HttpResponseMessage response = await httpClient.PostAsync(httpUri, dataJsonString).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
-                    var continuation = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var serverResponse = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-                    var contents = JsonConvert.DeserializeObject<UpdateRespObject>(continuation);
+                    var contents = JsonConvert.DeserializeObject<UpdateRespObject>(serverResponse);
 
                     if (contents.AcknowledgeType == "Success")
                     {
@@ -1229,10 +1229,10 @@ namespace ResourceManagement.Views
                     {
                         // PopAsync returns the page it removed, which is this page, so this calls
                         // its own UnsubscribeFromMessages.
-                        var frshPage = await Navigation.PopAsync().ConfigureAwait(false);
-                        if (frshPage != null && frshPage is IPageHook)
+                        var poppedPage = await Navigation.PopAsync().ConfigureAwait(false);
+                        if (poppedPage != null && poppedPage is IPageHook)
                         {
-                            (frshPage as IPageHook).UnsubscribeFromMessages();
+                            (poppedPage as IPageHook).UnsubscribeFromMessages();
                         }
                         // Subscribers to "StatusUpdateEdit" from this page type receive the region
                         // view id.
@@ -1427,10 +1427,10 @@ namespace ResourceManagement.Views
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var frshPage = await Navigation.PopAsync().ConfigureAwait(false);
-                if (frshPage != null && frshPage is IPageHook)
+                var poppedPage = await Navigation.PopAsync().ConfigureAwait(false);
+                if (poppedPage != null && poppedPage is IPageHook)
                 {
-                    (frshPage as IPageHook).UnsubscribeFromMessages();
+                    (poppedPage as IPageHook).UnsubscribeFromMessages();
                 }
             });
         }
