@@ -38,8 +38,7 @@ namespace ResourceManagement
         {
             if (string.IsNullOrEmpty(App.Token))
             {
-                string authToken = await ADALAuthentication.Authenticate(PlatformParameters);
-                App.Token = authToken;
+                App.Token = await ADALAuthentication.Authenticate(PlatformParameters);
             }
             if (!string.IsNullOrEmpty(App.Token))
             {
@@ -57,8 +56,7 @@ namespace ResourceManagement
                 UserDialogs.Instance.Toast("Authenticating ... ", TimeSpan.FromSeconds(5));
                 try
                 {
-                    string token = await ADALAuthentication.Authenticate(PlatformParameters);
-                    App.Token = token;
+                    App.Token = await ADALAuthentication.Authenticate(PlatformParameters);
                 }
                 catch (Exception)
                 {

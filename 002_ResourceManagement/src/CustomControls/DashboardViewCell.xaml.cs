@@ -117,8 +117,7 @@ namespace ResourceManagement.CustomControls
 			if (lbltxtcolor != null)
 			{
 				var convertor = new ColorTypeConverter();    
-				Color myColor = (Color)convertor.ConvertFromInvariantString(lbltxtcolor);    
-				return myColor;
+				return (Color)convertor.ConvertFromInvariantString(lbltxtcolor);    
 			}
 
 			return Color.Default;

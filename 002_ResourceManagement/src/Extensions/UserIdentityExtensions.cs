@@ -38,7 +38,6 @@ namespace ResourceManagement.Extensions
                     RequestId = Guid.NewGuid().ToString()
                 };
 
-                new StringContent(JsonConvert.SerializeObject(serviceRequest));
                 var userIdentityResponse = await
                     serviceRequest.PostAsync<ServiceRequest<UserIdentityRequest>, ServiceResponse<UserIdentityResponse>>(Constants.GetUserIdentityResourceUrl)
                     .ConfigureAwait(false);

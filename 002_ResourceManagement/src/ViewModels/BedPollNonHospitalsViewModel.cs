@@ -753,9 +753,7 @@ namespace ResourceManagement.ViewModels
                 // A failed request faults the save; it is reported like a refused one.
                 try
                 {
-                    var result = await NewSaveNonHospitalsAsync(obj).ConfigureAwait(false);
-
-                    errorMsg = result;
+                    errorMsg = await NewSaveNonHospitalsAsync(obj).ConfigureAwait(false);
                 }
                 catch (Exception)
                 {

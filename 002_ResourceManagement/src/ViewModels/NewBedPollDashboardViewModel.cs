@@ -474,8 +474,7 @@ namespace ResourceManagement.ViewModels
 		{
 			try
 			{
-				var censusData = await LoadCensusDataForHospitalsAsyncNew_old(regionViewId, facilityId);
-				CensusData = censusData;
+				CensusData = await LoadCensusDataForHospitalsAsyncNew_old(regionViewId, facilityId);
 				IsBusy = false;
 				ActivityDescription = "Done";
 
@@ -729,9 +728,7 @@ namespace ResourceManagement.ViewModels
 
 						if (facilityTypeId == Constants.FacilityTypeIdHospital)
 						{
-							var data123 = await LoadCensusDataForHospitalsAsyncNew_old(list.Data[0].Key, facilityTypeId);
-
-							CensusData = data123;
+							CensusData = await LoadCensusDataForHospitalsAsyncNew_old(list.Data[0].Key, facilityTypeId);
 						}
 						else
 						{
@@ -821,8 +818,7 @@ namespace ResourceManagement.ViewModels
 						// The regions, and through them the census data, are loaded before the
 						// facility type is selected. Regions is assigned only after that whole
 						// chain finishes.
-						var regions = await GetRegionsAsync_old(defaultFacilityTypeId);
-						Regions = regions;
+						Regions = await GetRegionsAsync_old(defaultFacilityTypeId);
 					
 						SelectedFacilityType = defaultFacilityType;
 						SelectedFacilityTypeId = defaultFacilityTypeId;

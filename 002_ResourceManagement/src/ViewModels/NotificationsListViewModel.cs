@@ -256,9 +256,7 @@ namespace ResourceManagement.ViewModels
             {
                 try
                 {
-                    string errorMessage = await LoadNotificationMessagesAsync().ConfigureAwait(false);
-
-                    errorMsg = errorMessage;
+                    errorMsg = await LoadNotificationMessagesAsync().ConfigureAwait(false);
                 }
                 catch (Exception ex) { }
             }

@@ -207,11 +207,9 @@ namespace ResourceManagement.ViewModels
      
             try
             {
-                var result = await GetRegionsAsync(SubformId);
-                Regions = result;
+                Regions = await GetRegionsAsync(SubformId);
 
-                var result2 = await LoadStatusDataAsync(RegionViewId);
-                StatusData = result2;
+                StatusData = await LoadStatusDataAsync(RegionViewId);
                 IsBusy = false;
                 ActivityDescription = "Done";
      
@@ -227,8 +225,7 @@ namespace ResourceManagement.ViewModels
         {
             try
             {
-                var result2 = await LoadStatusDataAsync(RegionViewId);
-                StatusData = result2;
+                StatusData = await LoadStatusDataAsync(RegionViewId);
                 IsBusy = false;
                 ActivityDescription = "Done";
             }
@@ -243,8 +240,7 @@ namespace ResourceManagement.ViewModels
         {
             try
             {
-                var result = await GetRegionsAsync(subformId);
-                Regions = result;
+                Regions = await GetRegionsAsync(subformId);
                 SelectedRegion = Regions.FirstOrDefault();
                 IsBusy = false;
                 ActivityDescription = "Done";
@@ -429,8 +425,7 @@ namespace ResourceManagement.ViewModels
 
                         // Loading regions also loads statuses for the first region, so callers
                         // that call LoadStatusDataAsync afterwards fetch the same view again.
-                        var result2 = await LoadStatusDataAsync(resultToReturn.Data[0].ViewId);
-                        StatusData = result2;
+                        StatusData = await LoadStatusDataAsync(resultToReturn.Data[0].ViewId);
                     }
                     catch (Exception)
                     {
@@ -471,8 +466,7 @@ namespace ResourceManagement.ViewModels
                 if (response.IsSuccessStatusCode)
                 {
                     var serverResponse = await response.Content.ReadAsStringAsync();
-                    var resultToReturn = serverResponse;
-                    var list = JsonConvert.DeserializeObject<TypeResponseObject>(resultToReturn);
+                    var list = JsonConvert.DeserializeObject<TypeResponseObject>(serverResponse);
                     if (list.AcknowledgeType == "Success")
                     {
                         if (list.Data != null && list.Data.Count > 0)
@@ -491,14 +485,12 @@ namespace ResourceManagement.ViewModels
                             if (FacilityTypeDictionary.ContainsKey("ED"))
                             {
                                 SelectedSubForm = FacilityTypeDictionary.FirstOrDefault(x => x.Key == "ED").Key;
-                                var result = await GetRegionsAsync(FacilityTypeDictionary["ED"]);
-                                Regions = result;
+                                Regions = await GetRegionsAsync(FacilityTypeDictionary["ED"]);
                             }
                             else
                             {
                                 SelectedSubForm = list.Data[0].SubFormName;
-                                var result = await GetRegionsAsync(list.Data[0].SubFormId);
-                                Regions = result;
+                                Regions = await GetRegionsAsync(list.Data[0].SubFormId);
                             }
                         }
                     }

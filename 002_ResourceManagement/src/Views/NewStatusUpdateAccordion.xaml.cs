@@ -765,7 +765,7 @@ namespace ResourceManagement.Views
 		/// Parses a colour string the way XAML does, for example "#F5F5F5". A string it cannot
 		/// parse throws.
 		/// </summary>
-		private Color Populatecolor(string v) { Color result = (Color)new ColorTypeConverter().ConvertFromInvariantString(v); return result; }
+		private Color Populatecolor(string v) { return (Color)new ColorTypeConverter().ConvertFromInvariantString(v); }
 
         /// <summary>
         /// Builds a numeric entry, a label and a comment editor in three auto-sized rows. The
