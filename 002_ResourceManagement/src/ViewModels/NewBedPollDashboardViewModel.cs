@@ -222,8 +222,8 @@ namespace ResourceManagement.ViewModels
 				// Both picker flags are recomputed on every set, even when the id is unchanged, so
 				// the two stay mutually exclusive. Id 2 is the only facility type routed to the
 				// hospital census calls, here and in NewRefreshList and SelectedResourceType.
-				ShowResourceTypePicker = value == 2;
-				HideResourceTypePicker = (value != 2);
+				ShowResourceTypePicker = value == Constants.FacilityTypeIdHospital;
+				HideResourceTypePicker = (value != Constants.FacilityTypeIdHospital);
 			}
 		}
 
@@ -395,7 +395,7 @@ namespace ResourceManagement.ViewModels
 				}
 
 				// get resources based on subforms id selected
-				if (SelectedFacilityTypeId == 2)
+				if (SelectedFacilityTypeId == Constants.FacilityTypeIdHospital)
 				{
 					NewGetRegionsAsync(SelectedFacilityTypeId);
 				}
@@ -1768,7 +1768,7 @@ namespace ResourceManagement.ViewModels
 		{
 			// The refresh reuses the current selection. Facility type 2 goes to the hospital
 			// census call and every other id to the non-hospital call.
-			if (SelectedFacilityTypeId == 2)
+			if (SelectedFacilityTypeId == Constants.FacilityTypeIdHospital)
 			{
 				await NewGetCensusDataForHospitalsAsync(SelectedRegionId, SelectedFacilityTypeId).ConfigureAwait(false);
 			}

@@ -90,7 +90,7 @@ namespace ResourceManagement.Views
             }
             if (facilityTypeId > 0)
             {
-                if (facilityTypeId == 2)
+                if (facilityTypeId == Constants.FacilityTypeIdHospital)
                 {
                     await BedPollVm.NewGetSubFormsAsync().ConfigureAwait(false);
                 }
@@ -186,7 +186,7 @@ namespace ResourceManagement.Views
         {
 
             
-            if (facTypeId == 2)
+            if (facTypeId == Constants.FacilityTypeIdHospital)
             {
                 await BedPollVm.NewGetCensusDataForHospitalsAsync(regionId, facTypeId).ConfigureAwait(false);
 
