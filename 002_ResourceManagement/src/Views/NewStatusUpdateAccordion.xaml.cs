@@ -672,7 +672,7 @@ namespace ResourceManagement.Views
                 };
 				// Editor.Text binds two-way by default, so typed comments go straight into the
 				// servicestatuses entry that BuildServiceRequestList sends as Comment.
-				commentsdestext.SetBinding(Editor.TextProperty, new Binding("CurrentServiceComment", mode: BindingMode.Default, converter: null, converterParameter: null, stringFormat: null, source: null));
+				commentsdestext.SetBinding(Editor.TextProperty, new Binding("CurrentServiceComment"));
 
 				ReasonLabel = new Label()
 				{
@@ -806,7 +806,7 @@ namespace ResourceManagement.Views
 				};
 				// Entry.Text binds two-way by default, so the typed value lands in the
 				// servicestatuses entry's CurrentStatusValue.
-				StatusEntry.SetBinding(Entry.TextProperty, new Binding("CurrentStatusValue", mode: BindingMode.Default, converter: null, converterParameter: null, stringFormat: null, source: null));
+				StatusEntry.SetBinding(Entry.TextProperty, new Binding("CurrentStatusValue"));
 
 				// The service counts as edited only once the entry loses focus.
 				StatusEntry.Unfocused += StatusEntry_Unfocused;
@@ -828,7 +828,7 @@ namespace ResourceManagement.Views
 					BindingContext = Accordiandata,
 					HeightRequest = 60
 				};
-				commentsdestext.SetBinding(Editor.TextProperty, new Binding("CurrentServiceComment", mode: BindingMode.Default, converter: null, converterParameter: null, stringFormat: null, source: null));
+				commentsdestext.SetBinding(Editor.TextProperty, new Binding("CurrentServiceComment"));
 				commentsdestext.Unfocused += Commenteditor_Unfocused;
 
 				grid.Children.Add(StatusEntry, 0, 0);
