@@ -81,7 +81,7 @@ namespace ResourceManagement
 				{
 					// ConfigureAwait(false) lets the rest of this method run off the UI thread.
 					// That is why MainPage is set through the main-thread check below.
-					var tuple = await UserIdentityExtensions.LoadUserIdentityAsync().ConfigureAwait(continueOnCapturedContext: false);
+					var tuple = await UserIdentityExtensions.LoadUserIdentityAsync().ConfigureAwait(false);
 
 					if (tuple != null && tuple.Item1 != null && tuple.Item2 != null && tuple.Item2.Any())
 					{
